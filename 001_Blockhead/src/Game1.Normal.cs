@@ -35,7 +35,7 @@ namespace Blockhead
 			{
 				// The splash is re-centred on splash.v every frame, so it grows outward about its
 				// centre. For example, with width 100 and splash.v.X 400, X becomes 350.
-				case (int)State.SPLASH:
+				case INTRO:
 				// center to the middle of the screen
 				intro_rect.X = Convert.ToInt16(splash.v.X)
 					- Convert.ToInt16((double)intro_width / 2.0);
@@ -74,7 +74,7 @@ namespace Blockhead
 				intro_height += intro_speed;
 
 				break;
-				case (int)State.GAME:
+				case GAME:
 
 				// The background is drawn first, so every later board element sits on top of it.
 				// Any other value of background draws no backdrop.
@@ -372,8 +372,8 @@ namespace Blockhead
 				// draw blocks (loop through entire structure array)
 				for(z=0;z<max_blocks;z++)
 				{
-					// Every slot up to max_blocks is scanned; only blocks marked ON are drawn.
-					if(block[z].status==(int)ON) // block live on grid
+					// Every slot up to max_blocks is scanned; only live blocks (status 1) are drawn.
+					if(block[z].status==1) // block live on grid
 					{
 						texture_portion.X = Convert.ToInt16(block[z].v.X);
 						// Shorter blocks are anchored to the bottom of their cell. With tilesize_y
@@ -1060,7 +1060,7 @@ namespace Blockhead
 				} // end if display_options = true
 				
 		        break;
-				case (int)State.TITLE:
+				case MENU:
 
 				// The title backdrop moves at 0.7 in hd and 0.35 otherwise, so its screen speed
 				// scales with the art size.
@@ -1206,23 +1206,23 @@ namespace Blockhead
 				break;
 				// Both instruction pages share the blurred background; only the page image
 				// differs.
-				case (int)State.INSTRUCTIONS1:
-				case (int)State.INSTRUCTIONS2:
+				case INSTRUCT1:
+				case INSTRUCT2:
 				// instructions background
 				spriteBatch.Draw(instructions_blur,Vector2.Zero,Color.White);
 				
 				// instructions images
-				if(GameState==(int)State.INSTRUCTIONS1)
+				if(GameState==INSTRUCT1)
 				{
 					spriteBatch.Draw(instructions1,Vector2.Zero,Color.White);
 				}
-				else if(GameState==(int)State.INSTRUCTIONS2)
+				else if(GameState==INSTRUCT2)
 				{
 					spriteBatch.Draw(instructions2,Vector2.Zero,Color.White);
 				}
 
 				break;
-				case (int)State.CREDITS:
+				case CREDITS:
 				// The spiral rotates about its own centre, which is placed at the centre of the
 				// screen area, and the credits text is drawn over it.
 				v.X=screen_x_offset+screen_width/2;
