@@ -629,6 +629,7 @@ namespace Blockhead
             if (Guide.IsVisible == false)
             {
                 Keyboard_Input();
+                Mouse_Input(game_time);
                 Controller_Input();
             }
             // The intro lightning runs only before the first game and only while wait.count is

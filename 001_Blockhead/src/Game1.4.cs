@@ -687,6 +687,7 @@ namespace Blockhead
                         {
                             transition = 5;
                         }
+                        newgame = true;
                         newsong = true;
                         sound_click = true;
                         clicked_new = true;
@@ -975,9 +976,10 @@ namespace Blockhead
                 key_up = true;
                 if (GameState == 4)
                 {
-                    if (Game_Active == true)
+                    if (Game_Active == true && cue_bg != null)
                     {
-                        // Up toggles pause on the background music during play.
+                        // Up toggles pause on the background music during play; with music
+                        // off there is no track.
                         if (!cue_bg.IsPaused)
                         {
                             cue_bg.Pause();

@@ -115,7 +115,7 @@ namespace Blockhead
                     options_selection--;
                     if (options_selection < 0)
                     {
-                        options_selection = 7;
+                        options_selection = 6;
                     }
                 }
             }
@@ -140,7 +140,7 @@ namespace Blockhead
                 else if (GameState == 4 && display_options)
                 {
                     options_selection++;
-                    if (options_selection > 7)
+                    if (options_selection > 6)
                     {
                         options_selection = 0;
                     }
@@ -645,6 +645,7 @@ namespace Blockhead
                         {
                             transition = 5;
                         }
+                        newgame = true;
                         newsong = true;
                         sound_click = true;
                         clicked_new = true;

@@ -47,9 +47,9 @@ namespace Blockhead
                 x = rnd.Next(0, box.Width - sprite.Width);
                 y = rnd.Next(0, box.Height - sprite.Height);
 
-                //offset x
-                x -= box.X;
-                y -= box.Y;
+                //offset into the box
+                x += box.X;
+                y += box.Y;
             }
 
             tempx = velocity * Math.Cos((double)MathHelper.ToRadians(direction));

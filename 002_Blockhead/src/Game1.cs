@@ -1198,6 +1198,7 @@ namespace Blockhead
             if (!Guide.IsVisible)
             {
                 Keyboard_Input();
+                Mouse_Input(game_time);
                 Controller_Input();
             }
 
@@ -2634,6 +2635,7 @@ namespace Blockhead
                         if (played_game) transition = GAME;
                         else transition = INSTRUCT1;
 
+                        newgame = true;
                         newsong = true;
                         sound_click = true;
                         clicked_new = true;
@@ -3005,7 +3007,7 @@ namespace Blockhead
                     {
                         options_selection--;
                         if (options_selection < 0)
-                            options_selection = 7;
+                            options_selection = 6;
                     }
                 }
             }
@@ -3027,7 +3029,7 @@ namespace Blockhead
                     else if (GameState == GAME && display_options)
                     {
                         options_selection++;
-                        if (options_selection > 7)
+                        if (options_selection > 6)
                             options_selection = 0;
                     }
                 }
@@ -3418,6 +3420,7 @@ namespace Blockhead
                         if (played_game) transition = GAME;
                         else transition = INSTRUCT1;
 
+                        newgame = true;
                         newsong = true;
                         sound_click = true;
                         clicked_new = true;
