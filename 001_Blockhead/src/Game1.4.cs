@@ -782,7 +782,7 @@ namespace Blockhead
 
                         sound_click = true;
                     }
-                    else if (mouse_over(box_difficulty.v, box_difficulty_sprite) || mouse_over(box_numbers.v, box_10_sprite))
+                    else if ((mouse_over(box_difficulty.v, box_difficulty_sprite) || mouse_over(box_numbers.v, box_10_sprite)) && !Guide.IsTrialMode)
                     {
                         // Cycles from 1 to tiles_y and wraps. It changes only the pending value,
                         // which takes effect when committed.
@@ -794,7 +794,7 @@ namespace Blockhead
 
                         sound_click = true;
                     }
-                    else if (mouse_over(box_height.v, box_height_sprite) || mouse_over(box_numbers2.v, box_10_sprite))
+                    else if ((mouse_over(box_height.v, box_height_sprite) || mouse_over(box_numbers2.v, box_10_sprite)) && !Guide.IsTrialMode)
                     {
                         // Cycles from 1 to 7 and wraps.
                         option_height++;

@@ -2707,7 +2707,7 @@ namespace Blockhead
                             option_sound = true;
                         sound_click = true;
                     }
-                    else if (mouse_over(box_difficulty.v, box_difficulty_sprite) == true || mouse_over(box_numbers.v, box_10_sprite) == true)
+                    else if ((mouse_over(box_difficulty.v, box_difficulty_sprite) == true || mouse_over(box_numbers.v, box_10_sprite) == true) && !Guide.IsTrialMode)
                     {
                         option_difficulty_next++;
 
@@ -2715,7 +2715,7 @@ namespace Blockhead
 
                         sound_click = true;
                     }
-                    else if (mouse_over(box_height.v, box_height_sprite) == true || mouse_over(box_numbers2.v, box_10_sprite) == true)
+                    else if ((mouse_over(box_height.v, box_height_sprite) == true || mouse_over(box_numbers2.v, box_10_sprite) == true) && !Guide.IsTrialMode)
                     {
                         option_height++;
 
