@@ -410,6 +410,7 @@ namespace Blockhead.Placeholders
         /* ----------------------------------------------------------------------------- */
 
         const int rate = 22050;
+        const int music_rate = 8000;
         const byte unit_volume = 180; // 0 dB in XACT's volume byte
 
         static List<string> effects()
@@ -423,7 +424,7 @@ namespace Blockhead.Placeholders
             return list;
         }
 
-        static byte[] tone(double seconds, double frequency)
+        static byte[] tone(double seconds, double frequency, int rate)
         {
             int n = (int)(rate * seconds);
             byte[] data = new byte[n * 2];
@@ -442,15 +443,15 @@ namespace Blockhead.Placeholders
             var cues = new List<(string name, int category, byte[] wave)>();
             for (int i = 0; i < music.Length; i++)
             {
-                cues.Add((music[i], 1, tone(3.0, 220 + 30 * i)));
+                cues.Add((music[i], 1, tone(15.0, 220 + 30 * i, music_rate)));
             }
             List<string> fx = effects();
             for (int i = 0; i < fx.Count; i++)
             {
-                cues.Add((fx[i], 0, tone(0.15, 400 + 10 * i)));
+                cues.Add((fx[i], 0, tone(0.15, 400 + 10 * i, rate)));
             }
             write_if_changed(Path.Combine(output, "blockhead_sound.xgs"), engine_settings());
-            write_if_changed(Path.Combine(output, "Wave Bank.xwb"), wave_bank(cues.Select(c => c.wave).ToList()));
+            write_if_changed(Path.Combine(output, "Wave Bank.xwb"), wave_bank(cues.Select(c => (c.wave, c.category == 1 ? music_rate : rate)).ToList()));
             write_if_changed(Path.Combine(output, "Sound Bank.xsb"), sound_bank(cues.Select(c => (c.name, c.category)).ToList()));
         }
 
@@ -510,7 +511,7 @@ namespace Blockhead.Placeholders
         }
 
         // In-memory wave bank "Wave Bank": 16-bit mono PCM entries.
-        static byte[] wave_bank(List<byte[]> waves)
+        static byte[] wave_bank(List<(byte[] data, int rate)> waves)
         {
             var stream = new MemoryStream();
             var w = new BinaryWriter(stream);
@@ -518,7 +519,7 @@ namespace Blockhead.Placeholders
             const int bank_data = 84;
             int entries_offset = header + bank_data;
             int data_offset = entries_offset + 24 * waves.Count;
-            int data_length = waves.Sum(x => x.Length);
+            int data_length = waves.Sum(x => x.data.Length);
             w.Write(Encoding.ASCII.GetBytes("WBND"));
             w.Write(46);
             w.Write(44);
@@ -530,19 +531,18 @@ namespace Blockhead.Placeholders
             w.Write(24);                 // entry size
             w.Write(0);                  // entry name size
             w.Write(4);                  // alignment
-            int format = 0 | (1 << 2) | (rate << 5) | (2 << 23) | (1 << 31);
             int offset = 0;
-            foreach (byte[] wave in waves)
+            foreach ((byte[] wave, int wave_rate) in waves)
             {
                 w.Write((wave.Length / 2) << 4);
-                w.Write(format);
+                w.Write(0 | (1 << 2) | (wave_rate << 5) | (2 << 23) | (1 << 31));
                 w.Write(offset);
                 w.Write(wave.Length);
                 w.Write(0);
                 w.Write(0);
                 offset += wave.Length;
             }
-            foreach (byte[] wave in waves) w.Write(wave);
+            foreach ((byte[] wave, int wave_rate) in waves) w.Write(wave);
             return stream.ToArray();
         }
 

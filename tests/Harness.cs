@@ -102,6 +102,10 @@ namespace Blockhead.Tests
                 game.Components.Add(driver);
                 game.Run();
                 failure = driver.failure;
+                if (failure == null && !driver.finished && !play.exiting)
+                {
+                    failure = new Exception("the game ended before the script did");
+                }
             }
             if (failure != null)
             {
@@ -264,6 +268,22 @@ namespace Blockhead.Tests
             return Click(v.X + t.Width / 2, v.Y + t.Height / 2);
         }
 
+        /// <summary>Set before an action that must end the game by itself.</summary>
+        public bool exiting;
+
+        /// <summary>
+        /// Seconds on the clock for each goal block: by difficulty in 001 (7 up to 3, 6 up to 6,
+        /// then 5), five at any difficulty in 002.
+        /// </summary>
+        public static int SecondsPerGoal(Play p, int difficulty)
+        {
+            if (p.game.GetType().Assembly.GetName().Name == "002_Blockhead")
+            {
+                return 5;
+            }
+            return difficulty <= 3 ? 7 : difficulty <= 6 ? 6 : 5;
+        }
+
         public Func<bool> Until(Func<bool> condition)
         {
             return condition;
@@ -326,6 +346,7 @@ namespace Blockhead.Tests
         int budget;
         int frames;
         public Exception failure;
+        public bool finished;
 
         public Driver(Game game, Play play, IEnumerable<object> script)
             : base(game)
@@ -386,6 +407,7 @@ namespace Blockhead.Tests
                     }
                     stack.Push(((IEnumerable)current).GetEnumerator());
                 }
+                finished = true;
                 Game.Exit();
             }
             catch (Exception e)

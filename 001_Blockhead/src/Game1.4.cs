@@ -597,14 +597,15 @@ namespace Blockhead
             {
                 if (Game_Active)
                 {
-                    // Start inflating on entering an item and deflate on leaving it. The
-                    // expand_running check keeps this from restarting every frame while the cursor
-                    // stays put.
+                    // Entering an item selects it, as the stick and D-pad do, so Menu_Control
+                    // keeps it grown until another item is selected. The expand_running check
+                    // keeps this from restarting every frame while the cursor stays put.
                     if (mouse_over(menu_resume.v, menu_resume_sprite) && !menu_resume_expander.expand_running)
                     {
                         menu_resume_expander.expand_begin(menu_resume_sprite);
+                        menu_selection = 0;
                     }
-                    else if (!mouse_over(menu_resume.v, menu_resume_sprite) && menu_resume_expander.expand_running)
+                    else if (!mouse_over(menu_resume.v, menu_resume_sprite) && menu_resume_expander.expand_running && menu_selection != 0)
                     {
                         menu_resume_expander.expand_end();
                         menu_resume_expander.deflate_begin(menu_resume_sprite);
@@ -613,8 +614,9 @@ namespace Blockhead
                 if (mouse_over(menu_new.v, menu_new_sprite) && !menu_new_expander.expand_running)
                 {
                     menu_new_expander.expand_begin(menu_new_sprite);
+                    menu_selection = 1;
                 }
-                else if (!mouse_over(menu_new.v, menu_new_sprite) && menu_new_expander.expand_running)
+                else if (!mouse_over(menu_new.v, menu_new_sprite) && menu_new_expander.expand_running && menu_selection != 1)
                 {
                     menu_new_expander.expand_end();
                     menu_new_expander.deflate_begin(menu_new_sprite);
@@ -622,8 +624,9 @@ namespace Blockhead
                 if (mouse_over(menu_instruct.v, menu_instruct_sprite) && !menu_instruct_expander.expand_running)
                 {
                     menu_instruct_expander.expand_begin(menu_instruct_sprite);
+                    menu_selection = 2;
                 }
-                else if (!mouse_over(menu_instruct.v, menu_instruct_sprite) && menu_instruct_expander.expand_running)
+                else if (!mouse_over(menu_instruct.v, menu_instruct_sprite) && menu_instruct_expander.expand_running && menu_selection != 2)
                 {
                     menu_instruct_expander.expand_end();
                     menu_instruct_expander.deflate_begin(menu_instruct_sprite);
@@ -631,8 +634,9 @@ namespace Blockhead
                 if (mouse_over(menu_exit.v, menu_exit_sprite) && !menu_exit_expander.expand_running)
                 {
                     menu_exit_expander.expand_begin(menu_exit_sprite);
+                    menu_selection = 3;
                 }
-                else if (!mouse_over(menu_exit.v, menu_exit_sprite) && menu_exit_expander.expand_running)
+                else if (!mouse_over(menu_exit.v, menu_exit_sprite) && menu_exit_expander.expand_running && menu_selection != 3)
                 {
                     menu_exit_expander.expand_end();
                     menu_exit_expander.deflate_begin(menu_exit_sprite);
@@ -640,8 +644,9 @@ namespace Blockhead
                 if (mouse_over(menu_credits.v, menu_credits_sprite) && !menu_credits_expander.expand_running)
                 {
                     menu_credits_expander.expand_begin(menu_credits_sprite);
+                    menu_selection = 4;
                 }
-                else if (!mouse_over(menu_credits.v, menu_credits_sprite) && menu_credits_expander.expand_running)
+                else if (!mouse_over(menu_credits.v, menu_credits_sprite) && menu_credits_expander.expand_running && menu_selection != 4)
                 {
                     menu_credits_expander.expand_end();
                     menu_credits_expander.deflate_begin(menu_credits_sprite);
@@ -988,6 +993,7 @@ namespace Blockhead
                         {
                             cue_bg.Resume();
                         }
+                        music_paused = cue_bg.IsPaused;
                     }
                 }
             }

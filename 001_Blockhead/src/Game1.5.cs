@@ -65,7 +65,8 @@ namespace Blockhead
 
 
             // The stick sets wantmove on every frame, with no latch and no dead zone. The d-pad
-            // blocks further down run afterwards and can overwrite this value in the same frame.
+            // blocks further down run afterwards and can overwrite this value in the same frame. A
+            // centred stick leaves alone the move of a held arrow key.
             if (controller1.ThumbSticks.Left.X < 0)
             {
                 if (GameState == 4 && Game_Active && !display_options)
@@ -81,7 +82,7 @@ namespace Blockhead
                     grabber.wantmove = 4;
                 }
             }
-            else if (controller1.ThumbSticks.Left.X == 0)
+            else if (controller1.ThumbSticks.Left.X == 0 && !key_left && !key_right)
             {
                 if (GameState == 4 && Game_Active && !display_options)
                 {

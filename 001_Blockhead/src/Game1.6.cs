@@ -394,6 +394,7 @@ namespace Blockhead
                                 cue_bg = soundBank.GetCue("Black Pepper");
                             }
 
+                            music_paused = false;
                             cue_bg.Play();
 
                         }
@@ -408,8 +409,8 @@ namespace Blockhead
                     else //if playing
                     {
                         // Still counted as playing but paused, for example after leaving the menu,
-                        // so it is resumed.
-                        if (cue_bg.IsPaused)
+                        // so it is resumed, unless the player paused it with Up.
+                        if (cue_bg.IsPaused && !music_paused)
                         {
                             cue_bg.Resume();
                         }

@@ -194,6 +194,7 @@ namespace Blockhead
         public Cue cue_bg;
         public Cue cue_title;
         public bool newsong;
+        public bool music_paused;   // the player paused the track with Up
         /// <summary>
         /// Starts at -1, which is no track index, so the first chosen track can never match it.
         /// </summary>

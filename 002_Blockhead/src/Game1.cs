@@ -142,6 +142,7 @@ namespace Blockhead
         public Cue cue_title;
 
         public bool newsong;
+        public bool music_paused;   // the player paused the track with Up
         int track_number;
         int last_track = -1;
 
@@ -2549,8 +2550,9 @@ namespace Blockhead
                     if (mouse_over(menu_resume.v, menu_resume_sprite) == true && menu_resume_expander.expand_running == false)
                     {
                         menu_resume_expander.expand_begin(menu_resume_sprite);
+                        menu_selection = 0;
                     }
-                    else if (mouse_over(menu_resume.v, menu_resume_sprite) == false && menu_resume_expander.expand_running == true)
+                    else if (mouse_over(menu_resume.v, menu_resume_sprite) == false && menu_resume_expander.expand_running == true && menu_selection != 0)
                     {
                         menu_resume_expander.expand_end();
                         menu_resume_expander.deflate_begin(menu_resume_sprite);
@@ -2560,8 +2562,9 @@ namespace Blockhead
                 if (mouse_over(menu_new.v, menu_new_sprite) == true && menu_new_expander.expand_running == false)
                 {
                     menu_new_expander.expand_begin(menu_new_sprite);
+                    menu_selection = 1;
                 }
-                else if (mouse_over(menu_new.v, menu_new_sprite) == false && menu_new_expander.expand_running == true)
+                else if (mouse_over(menu_new.v, menu_new_sprite) == false && menu_new_expander.expand_running == true && menu_selection != 1)
                 {
                     menu_new_expander.expand_end();
                     menu_new_expander.deflate_begin(menu_new_sprite);
@@ -2570,8 +2573,9 @@ namespace Blockhead
                 if (mouse_over(menu_instruct.v, menu_instruct_sprite) == true && menu_instruct_expander.expand_running == false)
                 {
                     menu_instruct_expander.expand_begin(menu_instruct_sprite);
+                    menu_selection = 2;
                 }
-                else if (mouse_over(menu_instruct.v, menu_instruct_sprite) == false && menu_instruct_expander.expand_running == true)
+                else if (mouse_over(menu_instruct.v, menu_instruct_sprite) == false && menu_instruct_expander.expand_running == true && menu_selection != 2)
                 {
                     menu_instruct_expander.expand_end();
                     menu_instruct_expander.deflate_begin(menu_instruct_sprite);
@@ -2580,8 +2584,9 @@ namespace Blockhead
                 if (mouse_over(menu_exit.v, menu_exit_sprite) == true && menu_exit_expander.expand_running == false)
                 {
                     menu_exit_expander.expand_begin(menu_exit_sprite);
+                    menu_selection = 3;
                 }
-                else if (mouse_over(menu_exit.v, menu_exit_sprite) == false && menu_exit_expander.expand_running == true)
+                else if (mouse_over(menu_exit.v, menu_exit_sprite) == false && menu_exit_expander.expand_running == true && menu_selection != 3)
                 {
                     menu_exit_expander.expand_end();
                     menu_exit_expander.deflate_begin(menu_exit_sprite);
@@ -2590,8 +2595,9 @@ namespace Blockhead
                 if (mouse_over(menu_credits.v, menu_credits_sprite) == true && menu_credits_expander.expand_running == false)
                 {
                     menu_credits_expander.expand_begin(menu_credits_sprite);
+                    menu_selection = 4;
                 }
-                else if (mouse_over(menu_credits.v, menu_credits_sprite) == false && menu_credits_expander.expand_running == true)
+                else if (mouse_over(menu_credits.v, menu_credits_sprite) == false && menu_credits_expander.expand_running == true && menu_selection != 4)
                 {
                     menu_credits_expander.expand_end();
                     menu_credits_expander.deflate_begin(menu_credits_sprite);
@@ -2880,6 +2886,7 @@ namespace Blockhead
                     {
                         cue_bg.Resume();
                     }
+                    music_paused = cue_bg.IsPaused;
                 }
             }
             else if (keyboard.IsKeyDown(Keys.Up) == false && key_up == true)
@@ -2977,7 +2984,7 @@ namespace Blockhead
                         grabber.wantmove = RIGHT;
                     }
                 }
-                else if (controller1.ThumbSticks.Left.X == 0)
+                else if (controller1.ThumbSticks.Left.X == 0 && !key_left && !key_right) // a held arrow key keeps its move
                 {
                     if (GameState == GAME && Game_Active == true && !display_options)
                     {
@@ -4168,7 +4175,7 @@ namespace Blockhead
                     }
                     else if (cue_bg.IsPlaying == true)
                     {
-                        if (cue_bg.IsPaused == true)
+                        if (cue_bg.IsPaused == true && !music_paused) // not when paused with Up
                         {
                             cue_bg.Resume();
                         }
@@ -4215,6 +4222,7 @@ namespace Blockhead
                             else
                                 cue_bg = soundBank.GetCue("Black Pepper");
 
+                            music_paused = false;
                             cue_bg.Play();
                         }
                         else if (cue_bg.IsPaused == true)
