@@ -451,6 +451,11 @@ namespace Blockhead.Tests
         public void Sound_and_music_follow_the_screens_and_the_options(string program)
         {
             Play.Run(program, SoundAndMusic);
+            // Music off from the start: no track exists in play.
+            string settings = Play.NewSettingsFolder();
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile(settings)));
+            File.WriteAllText(ConfigFile(settings), "<Foo><data_difficulty>4</data_difficulty><data_height>3</data_height><data_timer>true</data_timer><data_sound>true</data_sound><data_music>false</data_music></Foo>");
+            Play.Run(program, UpWithMusicOff, settings);
         }
 
         static readonly string[] tracks = { "Black Pepper", "Trash", "Jungle Madness", "Dishwasher FM", "Moon" };
@@ -487,9 +492,19 @@ namespace Blockhead.Tests
             yield return p.ClickOn("box_music_onoff", "box_off_sprite");
             yield return 2;
             Assert.True(track.IsPaused);
-            // With the music off there is no track to pause: Up does nothing.
+            // With the music off, Up cannot bring the track back.
             yield return p.Key(Keys.Up);
             Assert.True(track.IsPaused);
+        }
+
+        static IEnumerable<object> UpWithMusicOff(Play p)
+        {
+            yield return NewGame(p);
+            Assert.False(p.Get<bool>("option_music"));
+            Assert.Null(p.Music("cue_bg"));
+            yield return p.Key(Keys.Up);
+            yield return 5;
+            Assert.Equal(Play.GAME, p.State);
         }
 
         [Theory]
@@ -586,12 +601,16 @@ namespace Blockhead.Tests
         [Fact]
         public void Start_on_a_1080_line_screen_takes_the_HD_layout()
         {
-            int display = 100 + Process.GetCurrentProcess().Id % 400;
+            // A display of its own, with 1080 lines.
+            int display = Enumerable.Range(100, 400).First(n => !File.Exists("/tmp/.X" + n + "-lock"));
             using (Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -screen 0 1920x1080x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true }))
             {
                 try
                 {
-                    System.Threading.Thread.Sleep(1500);
+                    for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + display); i++)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
                     Play.Run("001", StartHD, null, ":" + display);
                 }
                 finally
