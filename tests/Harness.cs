@@ -217,12 +217,6 @@ namespace Blockhead.Tests
             yield return 2;
         }
 
-        public IEnumerable<object> HoldKey(Keys key, bool down)
-        {
-            Sdl.Key(key, down);
-            yield return 2;
-        }
-
         /// <summary>Gamepad buttons in SDL's order: 0 A, 1 B, 3 Y, 6 Start, 11-14 D-pad up, down, left, right.</summary>
         public IEnumerable<object> Button(int button)
         {
