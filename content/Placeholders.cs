@@ -462,6 +462,18 @@ namespace Blockhead.Placeholders
             w.Write(bytes);
         }
 
+        // Magic, tool and format versions, CRC, build time and platform, as both files begin.
+        static void xact_header(BinaryWriter w, string magic, ushort format)
+        {
+            w.Write(Encoding.ASCII.GetBytes(magic));
+            w.Write((ushort)46);
+            w.Write(format);
+            w.Write((ushort)0);
+            w.Write(0u);
+            w.Write(0u);
+            w.Write((byte)1);
+        }
+
         // Engine settings: the categories Default (0) and Music (1), no variables, curves or DSP.
         static byte[] engine_settings()
         {
@@ -471,13 +483,7 @@ namespace Blockhead.Placeholders
             const int header = 77;
             int names_offset = header + 10 * categories.Length;
             int end = names_offset + categories.Sum(c => c.Length + 1);
-            w.Write(Encoding.ASCII.GetBytes("XGSF"));
-            w.Write((ushort)46);
-            w.Write((ushort)42);
-            w.Write((ushort)0);
-            w.Write(0u);
-            w.Write(0u);
-            w.Write((byte)1);
+            xact_header(w, "XGSF", 42);
             w.Write((ushort)categories.Length);
             w.Write((ushort)0);          // variables
             w.Write((ushort)0);
@@ -557,13 +563,7 @@ namespace Blockhead.Placeholders
             int cue_names = bank_names + 64;
             int simple_cues = cue_names + names.Length;
             int sounds = simple_cues + 5 * cues.Count;
-            w.Write(Encoding.ASCII.GetBytes("SDBK"));
-            w.Write((ushort)46);
-            w.Write((ushort)43);
-            w.Write((ushort)0);
-            w.Write(0u);
-            w.Write(0u);
-            w.Write((byte)1);
+            xact_header(w, "SDBK", 43);
             w.Write((ushort)cues.Count); // simple cues
             w.Write((ushort)0);          // complex cues
             w.Write((ushort)0);

@@ -156,6 +156,14 @@ namespace Blockhead.Tests
             return Member<T>(Get<object>(name), member);
         }
 
+        /// <summary>Writes a field of a struct field, such as SetOf("timer", "time", 1).</summary>
+        public void SetOf(string name, string member, object value)
+        {
+            object o = Get<object>(name);
+            o.GetType().GetField(member).SetValue(o, value);
+            Set(name, o);
+        }
+
         public static T Member<T>(object o, string member)
         {
             return (T)o.GetType().GetField(member).GetValue(o);

@@ -284,17 +284,7 @@ namespace Blockhead.Tests
             yield return p.Reach(Play.GAME);
             Assert.False(p.Get<bool>("game_won"));
 
-            char[,] grid = p.Grid;
-            for (int y = 1; y < 9; y++)
-            {
-                for (int x = 1; x < 7; x++)
-                {
-                    if (grid[y, x] == '.')
-                    {
-                        grid[y, x] = 'M';
-                    }
-                }
-            }
+            RuleTests.Fill(p);
             yield return p.Until(() => p.Get<bool>("game_lost") && !p.Get<bool>("Game_Active"));
             yield return 3;
             Assert.Contains(p.cues, c => c.StartsWith("youlose"));
@@ -328,9 +318,7 @@ namespace Blockhead.Tests
             Assert.False(p.Get<bool>("display_options"));
             yield return 45;
             Assert.True(p.Of<int>("timer", "time") < paused);
-            object timer = p.Get<object>("timer");
-            timer.GetType().GetField("time").SetValue(timer, 1);
-            p.Set("timer", timer);
+            p.SetOf("timer", "time", 1);
             yield return p.Until(() => p.Get<bool>("game_lost") && !p.Get<bool>("Game_Active"));
             Assert.True(p.Of<int>("timer", "time") <= 0);
         }

@@ -47,9 +47,7 @@ namespace Blockhead.Tests
             }
             foreach (string holder in new[] { "grabber", "next1", "next2", "next3" })
             {
-                object h = p.Get<object>(holder);
-                h.GetType().GetField("block").SetValue(h, -1);
-                p.Set(holder, h);
+                p.SetOf(holder, "block", -1);
             }
         }
 
@@ -126,9 +124,7 @@ namespace Blockhead.Tests
             {
                 // The chart for a held block of this colour.
                 Clear(p);
-                object grabber = p.Get<object>("grabber");
-                grabber.GetType().GetField("block").SetValue(grabber, (int)p.Call("newblock", color));
-                p.Set("grabber", grabber);
+                p.SetOf("grabber", "block", (int)p.Call("newblock", color));
                 p.Call("Chart_Control");
                 Assert.Equal(color, p.Of<int>("chart", "block0"));
                 foreach ((string with, string gives) in new[] { ("block1a", "block1b"), ("block2a", "block2b") })
@@ -260,7 +256,8 @@ namespace Blockhead.Tests
             Play.Run(program, WinLose);
         }
 
-        static void Fill(Play p)
+        /// <summary>Fills every empty cell of the bucket with grey.</summary>
+        internal static void Fill(Play p)
         {
             for (int y = 1; y < 9; y++)
             {
@@ -315,9 +312,7 @@ namespace Blockhead.Tests
             {
                 p.Set("option_timer_next", timer_on);
                 NewGame(p);
-                object timer = p.Get<object>("timer");
-                timer.GetType().GetField("time").SetValue(timer, 0);
-                p.Set("timer", timer);
+                p.SetOf("timer", "time", 0);
                 p.Call("Check_Win");
                 p.Call("Check_Win");
                 Assert.Equal(timer_on, p.Get<bool>("game_lost"));
