@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -212,9 +213,12 @@ namespace Blockhead {
             game_speed = TimeSpan.FromMilliseconds (33.3);
             TargetElapsedTime = game_speed;
 
-            // The save device prompt below goes through gamer services, so this component is added
-            // before the prompt.
-            Components.Add (new GamerServicesComponent(this));
+            // The save device prompt below goes through gamer services, so this component must be
+            // in place before the prompt. The constructor has added it already.
+            if (!Components.OfType<GamerServicesComponent> ().Any ())
+            {
+                Components.Add (new GamerServicesComponent(this));
+            }
             
             // Initialize a shared save device. SharedSaveDevice is in
             // the EasyStorage namespace or you can use SharedSaveDevice

@@ -1226,7 +1226,7 @@ namespace Blockhead
 				// The spiral rotates about its own centre, which is placed at the centre of the
 				// screen area, and the credits text is drawn over it.
 				v.X=screen_x_offset+screen_width/2;
-				v.Y=screen_height/2;
+				v.Y=screen_y_offset+screen_height/2;
 				origin.X = credits_hypno.Width/2;
 				origin.Y = credits_hypno.Height/2;
 				dest_v.X=screen_x_offset;

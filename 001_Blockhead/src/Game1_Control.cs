@@ -958,6 +958,10 @@ namespace Blockhead
                             }
                         }
                     }
+                    else
+                    {
+                        game_check_lost = false;
+                    }
                 }
             }
         }

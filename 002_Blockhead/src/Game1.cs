@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 using Microsoft.Xna.Framework;
@@ -535,7 +536,8 @@ namespace Blockhead
             game_speed = TimeSpan.FromMilliseconds(33.3);
             TargetElapsedTime = game_speed;
 
-            Components.Add(new GamerServicesComponent(this));
+            if (!Components.OfType<GamerServicesComponent>().Any()) // the constructor has added one
+                Components.Add(new GamerServicesComponent(this));
 
             // Initialize Save Device Component (for XBOX 360)
             SharedSaveDevice ssd = new SharedSaveDevice();
@@ -2073,6 +2075,8 @@ namespace Blockhead
                                     cue_bg.Stop(AudioStopOptions.Immediate);
                         }
                     }
+                    else
+                        game_check_lost = false;
                 }
             }
         }
