@@ -210,11 +210,6 @@ namespace Blockhead.Tests
             return list;
         }
 
-        public Cue Music(string name)
-        {
-            return Get<Cue>(name);
-        }
-
         /* --- input, as a player gives it --- */
 
         public IEnumerable<object> Key(Keys key)
@@ -294,7 +289,7 @@ namespace Blockhead.Tests
         /// <summary>Waits for a state and for its fade-in to end.</summary>
         public IEnumerable<object> Reach(int state)
         {
-            yield return Until(() => State == state && !Member<bool>(Get<object>("fader"), "running"));
+            yield return Until(() => State == state && !Of<bool>("fader", "running"));
         }
 
         static void xdotool(string args)

@@ -17,7 +17,7 @@ namespace Blockhead.Tests
     {
         static bool Expanding(Play p, string expander)
         {
-            return Play.Member<bool>(p.Get<object>(expander), "expand_activated");
+            return p.Of<bool>(expander, "expand_activated");
         }
 
         /// <summary>From the title menu of a first run: New Game, then both instruction pages.</summary>
@@ -59,9 +59,9 @@ namespace Blockhead.Tests
             // Lightning struck again and again, with one thunder clap.
             Assert.Single(p.cues, c => c == "thunder1");
             Assert.Single(p.cues, c => c.StartsWith("blockhead"));
-            Assert.Equal("Title", p.Music("cue_title").Name);
-            Assert.True(p.Music("cue_title").IsPlaying);
-            Assert.True(Play.Member<bool>(p.Get<object>("blockhead_bounce"), "active"));
+            Assert.Equal("Title", p.Get<Cue>("cue_title").Name);
+            Assert.True(p.Get<Cue>("cue_title").IsPlaying);
+            Assert.True(p.Of<bool>("blockhead_bounce", "active"));
         }
 
         [Theory]
@@ -277,7 +277,7 @@ namespace Blockhead.Tests
             yield return p.Until(() => p.Get<bool>("game_won") && !p.Get<bool>("Game_Active"));
             yield return 3;
             Assert.Contains(p.cues, c => c.StartsWith("youwin"));
-            Assert.False(p.Music("cue_bg").IsPlaying);
+            Assert.False(p.Get<Cue>("cue_bg").IsPlaying);
             // A starts the next game.
             yield return p.Button(Play.A);
             yield return p.Until(() => p.Get<bool>("Game_Active"));
@@ -452,10 +452,10 @@ namespace Blockhead.Tests
         {
             yield return NewGame(p);
             yield return 2;
-            Cue track = p.Music("cue_bg");
+            Cue track = p.Get<Cue>("cue_bg");
             Assert.Contains(track.Name, tracks);
             Assert.True(track.IsPlaying && !track.IsPaused);
-            Assert.False(p.Music("cue_title").IsPlaying);
+            Assert.False(p.Get<Cue>("cue_title").IsPlaying);
             Assert.Contains(p.cues, c => c.StartsWith("clok"));
             // Up pauses and resumes the track.
             yield return p.Key(Keys.Up);
@@ -466,11 +466,11 @@ namespace Blockhead.Tests
             yield return p.Key(Keys.Escape);
             yield return p.Reach(Play.MENU);
             Assert.True(track.IsPaused);
-            Assert.Equal("Title 2", p.Music("cue_title").Name);
-            Assert.True(p.Music("cue_title").IsPlaying);
+            Assert.Equal("Title 2", p.Get<Cue>("cue_title").Name);
+            Assert.True(p.Get<Cue>("cue_title").IsPlaying);
             yield return p.Key(Keys.Escape);
             yield return p.Reach(Play.GAME);
-            Assert.Same(track, p.Music("cue_bg"));
+            Assert.Same(track, p.Get<Cue>("cue_bg"));
             Assert.False(track.IsPaused);
             // The options silence them.
             yield return p.ClickOn("box_sound_onoff", "box_off_sprite");
@@ -489,7 +489,7 @@ namespace Blockhead.Tests
         {
             yield return NewGame(p);
             Assert.False(p.Get<bool>("option_music"));
-            Assert.Null(p.Music("cue_bg"));
+            Assert.Null(p.Get<Cue>("cue_bg"));
             yield return p.Key(Keys.Up);
             yield return 5;
             Assert.Equal(Play.GAME, p.State);

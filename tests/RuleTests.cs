@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
@@ -180,7 +181,7 @@ namespace Blockhead.Tests
             Assert.Equal(0, p.Block(other, "change"));
             Assert.Equal(0, p.Block(falling, "change"));
             Assert.True(p.Get<bool>("sound_destroy"));
-            Assert.True(Play.Member<bool>(p.Get<object>("color_flash"), "activated"));
+            Assert.True(p.Of<bool>("color_flash", "activated"));
             // The cleared blocks shrink away and free their cells.
             for (int i = 0; i < 10; i++)
             {
@@ -439,12 +440,12 @@ namespace Blockhead.Tests
             for (int i = 0; i < 40; i++)
             {
                 p.Set("newsong", true);
-                if (p.Music("cue_bg") != null)
+                if (p.Get<Cue>("cue_bg") != null)
                 {
-                    p.Music("cue_bg").Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.Immediate);
+                    p.Get<Cue>("cue_bg").Stop(AudioStopOptions.Immediate);
                 }
                 p.Call("Music_Control");
-                string name = p.Music("cue_bg").Name;
+                string name = p.Get<Cue>("cue_bg").Name;
                 Assert.Contains(name, tracks);
                 Assert.NotEqual(last, name);
                 last = name;
