@@ -436,6 +436,7 @@ namespace Blockhead.Tests
             string[] tracks = { "Black Pepper", "Trash", "Jungle Madness", "Dishwasher FM", "Moon" };
             HashSet<string> heard = new HashSet<string>();
             string last = null;
+            p.Set("rnd", new FirstTrack());
             p.Set("GameState", Play.GAME);
             for (int i = 0; i < 40; i++)
             {
@@ -453,6 +454,22 @@ namespace Blockhead.Tests
             }
             p.Set("GameState", 0);
             Assert.Equal(5, heard.Count);
+        }
+
+        /// <summary>Draws track 1 first, which the first pick must not skip, then at random.</summary>
+        class FirstTrack : Random
+        {
+            bool drawn;
+
+            public override int Next(int minValue, int maxValue)
+            {
+                if (!drawn && maxValue == 6)
+                {
+                    drawn = true;
+                    return 1;
+                }
+                return base.Next(minValue, maxValue);
+            }
         }
 
         [Theory]

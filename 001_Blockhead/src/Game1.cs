@@ -199,7 +199,7 @@ namespace Blockhead
         /// Starts at -1, which is no track index, so the first chosen track can never match it.
         /// </summary>
         private int last_track = -1;
-        private int track_number;
+        private int track_number = -1;
 
         private AudioCategory sound_category;
         private AudioCategory music_category;

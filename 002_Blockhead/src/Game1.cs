@@ -144,7 +144,7 @@ namespace Blockhead
 
         public bool newsong;
         public bool music_paused;   // the player paused the track with Up
-        int track_number;
+        int track_number = -1;
         int last_track = -1;
 
         float sound_volume = 2f;
@@ -4153,8 +4153,8 @@ namespace Blockhead
                     {
                         newsong = false;
 
-                        // The track is never the one just played. last_track starts at -1, so the
-                        // first pass always draws a track.
+                        // The track is never the one just played. Both start at -1, so the first
+                        // pass always draws a track.
                         while (track_number == last_track)
                         {
                             track_number = rnd.Next(1, 6);
