@@ -215,7 +215,7 @@ namespace Blockhead
             v_speed = 0;
         }
 
-        public void smallbounce(SpriteBatch spriteBatch, Texture2D sprite, int x, int y, int intensity, int d, int f)
+        public void smallbounce(SpriteBatch spriteBatch, Texture2D sprite, int x, int y, int intensity, int input_degradation, int input_frames)
         {
             int new_x;
             int new_y;
@@ -232,8 +232,8 @@ namespace Blockhead
                 //Toggle Movement
 
                 h_intensity = intensity;
-                degradation = d;
-                frames = f;
+                degradation = input_degradation;
+                frames = input_frames;
 
                 direction = 1;
                 v_intensity = h_intensity * sprite.Height / sprite.Width;

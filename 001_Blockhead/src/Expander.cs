@@ -108,8 +108,7 @@ namespace Blockhead
             box.Width = new_width;
             box.Height = new_height;
             // Opacity runs from 0 to 255 and maps to 0 to 1; for example, 128 gives about 0.5.
-            float tempopacity = Convert.ToSingle(opacity / 255f);
-            spriteBatch.Draw(sprite, box, Color.White * tempopacity);
+            spriteBatch.Draw(sprite, box, Color.White * (opacity / 255f));
         }
 
         //End Expander
@@ -186,8 +185,7 @@ namespace Blockhead
             box.Y = new_y;
             box.Width = new_width;
             box.Height = new_height;
-            float tempopacity = Convert.ToSingle(opacity / 255f);
-            spriteBatch.Draw(sprite, box, Color.White * tempopacity);
+            spriteBatch.Draw(sprite, box, Color.White * (opacity / 255f));
         }
 
         /// <summary>

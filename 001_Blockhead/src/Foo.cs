@@ -16,10 +16,6 @@ namespace Blockhead
     /// </summary>
     public class Foo : IEquatable<Foo>
 	{
-		public Foo()
-		{
-			Random random = new Random();
-		}
         /// <summary>
         /// In-memory save data
         /// </summary>

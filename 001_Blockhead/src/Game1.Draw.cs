@@ -38,9 +38,9 @@ namespace Blockhead
 				case INTRO:
 				// center to the middle of the screen
 				intro_rect.X = Convert.ToInt16(splash.v.X)
-					- Convert.ToInt16((double)intro_width / 2.0);
+					- Convert.ToInt16(intro_width / 2.0);
 				intro_rect.Y = Convert.ToInt16(splash.v.Y)
-					- Convert.ToInt16((double)intro_height / 2.0);
+					- Convert.ToInt16(intro_height / 2.0);
 				intro_rect.Width = Convert.ToInt16(intro_width);
 				intro_rect.Height = Convert.ToInt16(intro_height);
 				
@@ -385,7 +385,7 @@ namespace Blockhead
 						//draw frame
 						if(block[z].goal_block==1 && block[z].change!=-1)
 						{
-							float opacity = Convert.ToSingle((double)pulse_fade/255.0);
+							float opacity = Convert.ToSingle(pulse_fade/255.0);
 
 							spriteBatch.Draw(frame_sprite,block[z].v,
 									Color.White*opacity);	
@@ -417,7 +417,7 @@ namespace Blockhead
 							// the block itself.
 							texture_portion_2.Y = tilesize_y*8;
 							// draw pulse effect of block
-							float opacity = Convert.ToSingle((double)pulse_fade/255.0);
+							float opacity = Convert.ToSingle(pulse_fade/255.0);
 							if(block[z].color==7 && block[z].change!=-1)
 							{
 								spriteBatch.Draw(block_sprite,block[z].v,texture_portion_2,Color.White*opacity);
@@ -1066,11 +1066,11 @@ namespace Blockhead
 				// scales with the art size.
 				if(hdmode==2)
 				{
-					title_pingponger.pingpongchingchong(spriteBatch,title_bg_sprite,0.7,title_box,debug_font);
+					title_pingponger.pingpong(spriteBatch,title_bg_sprite,0.7,title_box,debug_font);
 				}
 				else
 				{
-					title_pingponger.pingpongchingchong(spriteBatch,title_bg_sprite,0.35,title_box,debug_font);
+					title_pingponger.pingpong(spriteBatch,title_bg_sprite,0.35,title_box,debug_font);
 				}
 
 				spriteBatch.Draw(title_sprite,title_screen.v,Color.White);

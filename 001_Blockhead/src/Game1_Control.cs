@@ -49,20 +49,20 @@ namespace Blockhead
             }
             if (grabber.dir == 3 && grabber.status == 1)
             {
-                grabber.v.X -= (float)grabber.movespeed;
+                grabber.v.X -= grabber.movespeed;
             }
             if (grabber.dir == 4 && grabber.status == 1)
             {
-                grabber.v.X += (float)grabber.movespeed;
+                grabber.v.X += grabber.movespeed;
             }
             // While fetching (status 0) the grabber moves at twice the player speed.
             if (grabber.dir == 3 && grabber.status == 0)
             {
-                grabber.v.X -= (float)grabber.movespeed * 2;
+                grabber.v.X -= grabber.movespeed * 2;
             }
             if (grabber.dir == 4 && grabber.status == 0)
             {
-                grabber.v.X += (float)grabber.movespeed * 2;
+                grabber.v.X += grabber.movespeed * 2;
             }
             // Target x for column gx, for example with tilesize_x 52, hdmode 1 and gx 3, puzzle_x
             // + 156. The check is made only when the grabber holds a block, or when it holds none

@@ -28,7 +28,7 @@ namespace Blockhead
         Random rnd = new Random();
 
         //Bounce Bounce Bounce Bounce Bounce Sprite Around Box
-        public void pingpongchingchong(SpriteBatch spriteBatch, Texture2D sprite, double velocity, Rectangle box, SpriteFont debug_font)
+        public void pingpong(SpriteBatch spriteBatch, Texture2D sprite, double velocity, Rectangle box, SpriteFont debug_font)
         {
             double tempx;
             double tempy;
@@ -52,8 +52,8 @@ namespace Blockhead
                 y += box.Y;
             }
 
-            tempx = velocity * Math.Cos((double)MathHelper.ToRadians(direction));
-            tempy = velocity * Math.Sin((double)MathHelper.ToRadians(direction));
+            tempx = velocity * Math.Cos(MathHelper.ToRadians(direction));
+            tempy = velocity * Math.Sin(MathHelper.ToRadians(direction));
 
             x += tempx;
             y += tempy;

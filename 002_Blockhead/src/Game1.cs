@@ -5035,7 +5035,7 @@ namespace Blockhead
             }
             else if (GameState == MENU)
             {
-                title_pingponger.pingpongchingchong(spriteBatch, title_bg_sprite, 0.35, title_box, debug_font);
+                title_pingponger.pingpong(spriteBatch, title_bg_sprite, 0.35, title_box, debug_font);
 
                 spriteBatch.Draw(title_sprite, title_screen.v, Color.White);
 
