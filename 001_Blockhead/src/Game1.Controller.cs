@@ -69,24 +69,24 @@ namespace Blockhead
             // centred stick leaves alone the move of a held arrow key.
             if (controller1.ThumbSticks.Left.X < 0)
             {
-                if (GameState == 4 && Game_Active && !display_options)
+                if (GameState == GAME && Game_Active && !display_options)
                 {
-                    grabber.wantmove = 3;
+                    grabber.wantmove = LEFT;
                 }
 
             }
             else if (controller1.ThumbSticks.Left.X > 0)
             {
-                if (GameState == 4 && Game_Active && !display_options)
+                if (GameState == GAME && Game_Active && !display_options)
                 {
-                    grabber.wantmove = 4;
+                    grabber.wantmove = RIGHT;
                 }
             }
             else if (controller1.ThumbSticks.Left.X == 0 && !key_left && !key_right)
             {
-                if (GameState == 4 && Game_Active && !display_options)
+                if (GameState == GAME && Game_Active && !display_options)
                 {
-                    grabber.wantmove = 0;
+                    grabber.wantmove = NONE;
                 }
             }
 
@@ -97,7 +97,7 @@ namespace Blockhead
             {
                 left_stick1_up = true;
                 left_stick1_down = false;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     menu_selection--;
                     if (menu_selection < 0)
@@ -111,7 +111,7 @@ namespace Blockhead
                         menu_selection = 4;
                     }
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     options_selection--;
                     if (options_selection < 0)
@@ -124,7 +124,7 @@ namespace Blockhead
             {
                 left_stick1_down = true;
                 left_stick1_up = false;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     menu_selection++;
                     if (menu_selection > 4)
@@ -138,7 +138,7 @@ namespace Blockhead
                         menu_selection = 1;
                     }
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     options_selection++;
                     if (options_selection > 6)
@@ -169,7 +169,7 @@ namespace Blockhead
             if (controller1.Buttons.Start == ButtonState.Pressed && !button1_start)
             {
                 button1_start = true;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     // Start on the menu resumes the paused music before fading. When a game is
                     // active, newgame and newsong are cleared so the current game and its song
@@ -184,9 +184,9 @@ namespace Blockhead
                         newgame = false;
                         newsong = false;
                     }
-                    transition = 4;
+                    transition = GAME;
                 }
-                else if (GameState == 4)
+                else if (GameState == GAME)
                 {
                     // Start during play pauses the music, then fades to the menu (state 3).
                     if (cue_bg != null && cue_bg.IsPlaying)
@@ -194,7 +194,7 @@ namespace Blockhead
                         cue_bg.Pause();
                     }
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     move_menu();
                 }
             }
@@ -206,7 +206,7 @@ namespace Blockhead
             if (controller1.DPad.Up == ButtonState.Pressed && !button1_up)
             {
                 button1_up = true;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     menu_selection--;
                     if (menu_selection < 0)
@@ -218,7 +218,7 @@ namespace Blockhead
                         menu_selection = 4;
                     }
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     options_selection--;
                     if (options_selection < 0)
@@ -235,7 +235,7 @@ namespace Blockhead
             if (controller1.DPad.Down == ButtonState.Pressed && !button1_down)
             {
                 button1_down = true;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     menu_selection++;
                     if (menu_selection > 4)
@@ -247,13 +247,13 @@ namespace Blockhead
                         menu_selection = 1;
                     }
                 }
-                else if (GameState == 4 && Game_Active && !display_options)
+                else if (GameState == GAME && Game_Active && !display_options)
                 {
                     // A held block can be dropped only when grabber.dir is 0, the grabber holds a
                     // block (the index is greater than -1), and the cell directly below the
                     // grabber is empty ('.'). The row grabber.gy + 1 must exist in grid, so the
                     // grabber is expected never to sit on the last row.
-                    if (grabber.dir == 0 && grabber.block > -1 && grid[grabber.gy + 1, grabber.gx] == '.')
+                    if (grabber.dir == NONE && grabber.block > -1 && grid[grabber.gy + 1, grabber.gx] == '.')
                     {
                         // The block takes the grabber's cell. Its screen position is worked out
                         // from the grid. For example, gx 3 with tilesize_x 32 places it at
@@ -281,7 +281,7 @@ namespace Blockhead
                         }
                     }
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     options_selection++;
                     if (options_selection > 6)
@@ -300,7 +300,7 @@ namespace Blockhead
                 if (!button1_left)
                 {
                     button1_left = true;
-                    if (GameState == 4 && display_options)
+                    if (GameState == GAME && display_options)
                     {
                         if (options_selection == 1)
                         {
@@ -437,9 +437,9 @@ namespace Blockhead
                 }
                 // While playing, this runs on every frame the button is held, not just the first,
                 // so the grabber keeps wanting to move left.
-                if (GameState == 4 && Game_Active && !display_options)
+                if (GameState == GAME && Game_Active && !display_options)
                 {
-                    grabber.wantmove = 3;
+                    grabber.wantmove = LEFT;
                 }
             }
             // Releasing left clears wantmove only if it is still 3. A rightward move set in the
@@ -449,9 +449,9 @@ namespace Blockhead
                 if (button1_left)
                 {
                     button1_left = false;
-                    if (grabber.wantmove == 3)
+                    if (grabber.wantmove == LEFT)
                     {
-                        grabber.wantmove = 0;
+                        grabber.wantmove = NONE;
                     }
                 }
             }
@@ -461,7 +461,7 @@ namespace Blockhead
                 if (!button1_right)
                 {
                     button1_right = true;
-                    if (GameState == 4 && display_options)
+                    if (GameState == GAME && display_options)
                     {
                         if (options_selection == 1)
                         {
@@ -593,9 +593,9 @@ namespace Blockhead
                 }
                 // While playing, this runs on every frame the button is held, so the grabber keeps
                 // wanting to move right.
-                if (GameState == 4 && Game_Active && !display_options)
+                if (GameState == GAME && Game_Active && !display_options)
                 {
-                    grabber.wantmove = 4;
+                    grabber.wantmove = RIGHT;
                 }
             }
             // Releasing right clears wantmove only if it is still 4, for the same reason as the
@@ -605,9 +605,9 @@ namespace Blockhead
                 if (button1_right)
                 {
                     button1_right = false;
-                    if (grabber.wantmove == 4)
+                    if (grabber.wantmove == RIGHT)
                     {
-                        grabber.wantmove = 0;
+                        grabber.wantmove = NONE;
                     }
                 }
             }
@@ -615,7 +615,7 @@ namespace Blockhead
             if (controller1.Buttons.A == ButtonState.Pressed && !button1_a)
             {
                 button1_a = true;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     if (menu_selection == 0)
                     {
@@ -629,7 +629,7 @@ namespace Blockhead
                             newgame = false;
                             newsong = false;
                         }
-                        transition = 4;
+                        transition = GAME;
                         sound_click = true;
                     }
                     else if (menu_selection == 1)
@@ -640,11 +640,11 @@ namespace Blockhead
                         // choice so state 6 knows where to continue.
                         if (played_game)
                         {
-                            transition = 4;
+                            transition = GAME;
                         }
                         else
                         {
-                            transition = 5;
+                            transition = INSTRUCT1;
                         }
                         newgame = true;
                         newsong = true;
@@ -654,7 +654,7 @@ namespace Blockhead
                     else if (menu_selection == 2)
                     {
                         fadeout();
-                        transition = 5;
+                        transition = INSTRUCT1;
                         sound_click = true;
                     }
                     else if (menu_selection == 3)
@@ -724,42 +724,42 @@ namespace Blockhead
                     else if (menu_selection == 4)
                     {
                         fadeout();
-                        transition = 7;
+                        transition = CREDITS;
                         sound_click = true;
                     }
                 }
-                else if (GameState == 5)
+                else if (GameState == INSTRUCT1)
                 {
                     fadeout();
-                    transition = 6;
+                    transition = INSTRUCT2;
                     sound_click = true;
                 }
-                else if (GameState == 6)
+                else if (GameState == INSTRUCT2)
                 {
                     fadeout();
                     // State 6 goes on to play only for a first-time player who chose a new game.
                     // Every other case returns to the menu (state 3).
                     if (!played_game && clicked_new)
                     {
-                        transition = 4;
+                        transition = GAME;
                     }
                     else
                     {
-                        transition = 3;
+                        transition = MENU;
                     }
                     sound_click = true;
                 }
-                else if (GameState == 7)
+                else if (GameState == CREDITS)
                 {
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     sound_click = true;
                 }
-                else if (GameState == 4 && Game_Active && !display_options)
+                else if (GameState == GAME && Game_Active && !display_options)
                 {
                     // This is the same drop as on d-pad down: same preconditions, and the grid and
                     // num are updated the same way.
-                    if (grabber.dir == 0 && grabber.block > -1 && grid[grabber.gy + 1, grabber.gx] == '.')
+                    if (grabber.dir == NONE && grabber.block > -1 && grid[grabber.gy + 1, grabber.gx] == '.')
                     {
                         block[grabber.block].gx = grabber.gx;
                         block[grabber.block].gy = grabber.gy;
@@ -776,23 +776,23 @@ namespace Blockhead
                         }
                     }
                 }
-                else if (GameState == 4 && !display_options && !Game_Active)
+                else if (GameState == GAME && !display_options && !Game_Active)
                 {
                     fadeout();
-                    transition = 4;
+                    transition = GAME;
                     newgame = true;
                     newsong = true;
                     sound_click = true;
                     clicked_new = true;
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     // Entry 0 starts a new game. The checks that follow test other values, so only
                     // one entry acts per press.
                     if (options_selection == 0)
                     {
                         fadeout();
-                        transition = 4;
+                        transition = GAME;
                         newgame = true;
                         newsong = true;
                         sound_click = true;
@@ -933,7 +933,7 @@ namespace Blockhead
                         blockhead_bounce.bouncepop_init();
                         write_config();
                         fadeout();
-                        transition = 3;
+                        transition = MENU;
                         title_screen_bg();
                         move_menu();
                         sound_click = true;
@@ -948,7 +948,7 @@ namespace Blockhead
             if (controller1.Buttons.B == ButtonState.Pressed && !button1_b)
             {
                 button1_b = true;
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     // B on the menu does the same as Start: it resumes the music and returns to
                     // play.
@@ -962,34 +962,34 @@ namespace Blockhead
                         newgame = false;
                         newsong = false;
                     }
-                    transition = 4;
+                    transition = GAME;
                 }
-                else if (GameState == 5)
+                else if (GameState == INSTRUCT1)
                 {
                     fadeout();
-                    transition = 6;
+                    transition = INSTRUCT2;
                     sound_click = true;
                 }
-                else if (GameState == 6)
+                else if (GameState == INSTRUCT2)
                 {
                     fadeout();
                     if (!played_game && clicked_new)
                     {
-                        transition = 4;
+                        transition = GAME;
                     }
                     else
                     {
-                        transition = 3;
+                        transition = MENU;
                     }
                     sound_click = true;
                 }
-                else if (GameState == 7)
+                else if (GameState == CREDITS)
                 {
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     sound_click = true;
                 }
-                else if (GameState == 4 && !display_options)
+                else if (GameState == GAME && !display_options)
                 {
                     // B during play does the same as Start and also selects menu entry 0, so A on
                     // the menu resumes the game straight away.
@@ -998,11 +998,11 @@ namespace Blockhead
                         cue_bg.Pause();
                     }
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     move_menu();
                     menu_selection = 0;
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     // Closing the options calls reset() before running the fade from 192 to 0.
                     // Opening only calls init from 0 to 192.
@@ -1019,13 +1019,13 @@ namespace Blockhead
             if (controller1.Buttons.Y == ButtonState.Pressed && !button1_y)
             {
                 button1_y = true;
-                if (GameState == 4 && !display_options)
+                if (GameState == GAME && !display_options)
                 {
                     // Y toggles the options panel during play. B only closes it.
                     display_options = true;
                     options_fade.init(0, 192, 24);
                 }
-                else if (GameState == 4 && display_options)
+                else if (GameState == GAME && display_options)
                 {
                     display_options = false;
                     options_fade.reset();

@@ -393,7 +393,7 @@ namespace Blockhead
 						}
 
 						// draw block
-						if(block[z].color==8)
+						if(block[z].color==Q)
 						{			
 							texture_portion_2.X = tilesize_x * block[z].colorframe;
 							texture_portion_2.Y = 0;
@@ -413,12 +413,12 @@ namespace Blockhead
 						{
 							texture_portion_2.X = 0;
 							// Row 8 of the block sheet holds the pulse overlay. It is used only
-							// for colour 7 blocks whose change is not -1, and it is drawn beneath
+							// for frozen (K) blocks whose change is not -1, and it is drawn beneath
 							// the block itself.
 							texture_portion_2.Y = tilesize_y*8;
 							// draw pulse effect of block
 							float opacity = Convert.ToSingle(pulse_fade/255.0);
-							if(block[z].color==7 && block[z].change!=-1)
+							if(block[z].color==K && block[z].change!=-1)
 							{
 								spriteBatch.Draw(block_sprite,block[z].v,texture_portion_2,Color.White*opacity);
 							}

@@ -310,11 +310,11 @@ namespace Blockhead {
             // from them sees final values.
             title_screen_bg ();
             
-            grabber.wantmove = 0;
-            grabber.dir = 0;
+            grabber.wantmove = NONE;
+            grabber.dir = NONE;
             // The game starts in state 1 with no transition running and no game active. The fadein
             // call at the end then brings up the title screen.
-            GameState = 1;
+            GameState = STORAGE;
             transition = 0;
             Game_Active = false;
             
@@ -330,11 +330,11 @@ namespace Blockhead {
             big_purple.v.X = screen_x_offset + (235*hdmode);
             big_purple.v.Y = screen_y_offset + (168*hdmode);
             // Colour index 5 is purple, matching the solid_purple and particle_purple assets.
-            big_purple.color = 5; // purple
+            big_purple.color = P;
             big_purple.status = 0;
             big_purple.change = 0;
             big_purple.frame = 0;
-            big_purple.dir = 0;
+            big_purple.dir = NONE;
             big_purple.gx = 0;
             big_purple.gy = 0;
             big_purple.is_checked = false;

@@ -258,11 +258,11 @@ namespace Blockhead
                 {
                     // State 2 goes on to 3 by itself: the wait is set up, transition is queued as
                     // 3 and a fade out begins.
-                    if (GameState == 2)
+                    if (GameState == INTRO)
                     {
-                        wait.init(max_blocks); transition = 3; fader.reset(); fadeout();
+                        wait.init(max_blocks); transition = MENU; fader.reset(); fadeout();
                     }
-                    if (GameState == 3)
+                    if (GameState == MENU)
                     {
                         // Reaching the end of a fade in state 3 marks the intro as seen, which
                         // later picks "Title 2" instead of "Title".
@@ -273,13 +273,13 @@ namespace Blockhead
                 {
                     // GameState changes only here, after the fade out has finished.
                     GameState = transition;
-                    if (transition == 3 && passed_intro == false)
+                    if (transition == MENU && passed_intro == false)
                     {
                         // The title sound plays only on the first arrival at state 3, before the
                         // intro has been passed.
                         sound_blockhead = true;
                     }
-                    else if (transition == 4 && newgame)
+                    else if (transition == GAME && newgame)
                     {
                         // A new game is built only when entering state 4 with newgame set;
                         // returning to play from the menu skips it.
@@ -301,7 +301,7 @@ namespace Blockhead
 
 
 
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     // Title music and game music never play together: entering state 3 pauses the
                     // game track so it can be resumed later.
@@ -329,7 +329,7 @@ namespace Blockhead
                     }
                 }
 
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (cue_title != null)
                     {
@@ -509,7 +509,7 @@ namespace Blockhead
             }
             // Loading the settings ends the start-up state; state 1 moves on to 2 only after the
             // options are known.
-            if (GameState == 1) { GameState = 2; }
+            if (GameState == STORAGE) { GameState = INTRO; }
         }
 
         private void write_config()

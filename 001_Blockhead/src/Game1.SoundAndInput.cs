@@ -447,7 +447,7 @@ namespace Blockhead
                 {
                     block[b].color = color;
                 }
-                block[b].dir = 0;
+                block[b].dir = NONE;
                 block[b].frame = 0;
                 block[b].colorframe = 0;
                 // Starts as checked, so a block waiting in the pool or grabber is not matched
@@ -593,7 +593,7 @@ namespace Blockhead
         {
             mouse_current = Mouse.GetState();
 
-            if (GameState == 3)
+            if (GameState == MENU)
             {
                 if (Game_Active)
                 {
@@ -657,7 +657,7 @@ namespace Blockhead
             {
                 mouse_left = true;
 
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     // Resume only applies while a game is in progress, and it restarts music
                     // paused when the menu was opened.
@@ -674,7 +674,7 @@ namespace Blockhead
                             newgame = false;
                             newsong = false;
                         }
-                        transition = 4;
+                        transition = GAME;
                         sound_click = true;
                     }
                     // This chain is separate from the resume check above, so one click can still
@@ -686,11 +686,11 @@ namespace Blockhead
                         // lets screen 6 then send the player on to 4 rather than back to the menu.
                         if (played_game == true)
                         {
-                            transition = 4;
+                            transition = GAME;
                         }
                         else
                         {
-                            transition = 5;
+                            transition = INSTRUCT1;
                         }
                         newgame = true;
                         newsong = true;
@@ -701,7 +701,7 @@ namespace Blockhead
                     {
                         fadeout();
 
-                        transition = 5;
+                        transition = INSTRUCT1;
 
                         sound_click = true;
                     }
@@ -723,37 +723,37 @@ namespace Blockhead
                     else if (mouse_over(menu_credits.v, menu_credits_sprite))
                     {
                         fadeout();
-                        transition = 7;
+                        transition = CREDITS;
                         sound_click = true;
                     }
                 }
-                else if (GameState == 5)
+                else if (GameState == INSTRUCT1)
                 {
                     fadeout();
-                    transition = 6;
+                    transition = INSTRUCT2;
                     sound_click = true;
                 }
-                else if (GameState == 6)
+                else if (GameState == INSTRUCT2)
                 {
                     fadeout();
                     if (!played_game && clicked_new)
                     {
-                        transition = 4;
+                        transition = GAME;
                     }
                     else
                     {
-                        transition = 3;
+                        transition = MENU;
                     }
 
                     sound_click = true;
                 }
-                else if (GameState == 7)
+                else if (GameState == CREDITS)
                 {
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     sound_click = true;
                 }
-                else if (GameState == 4)
+                else if (GameState == GAME)
                 {
                     if (mouse_over(box_newgame.v, box_newgame_sprite))
                     {
@@ -829,7 +829,7 @@ namespace Blockhead
                         blockhead_bounce.bouncepop_init();
                         write_config();
                         fadeout();
-                        transition = 3;
+                        transition = MENU;
                         title_screen_bg();
                         move_menu();
                         sound_click = true;
@@ -854,7 +854,7 @@ namespace Blockhead
             {
                 key_esc = true;
 
-                if (GameState == 3)
+                if (GameState == MENU)
                 {
                     if (cue_bg != null && cue_bg.IsPaused)
                     {
@@ -867,9 +867,9 @@ namespace Blockhead
                         newgame = false;
                         newsong = false;
                     }
-                    transition = 4;
+                    transition = GAME;
                 }
-                else if (GameState == 4)
+                else if (GameState == GAME)
                 {
                     // Leaving play for the menu pauses music. Resume from the menu (key or click)
                     // restarts it.
@@ -878,7 +878,7 @@ namespace Blockhead
                         cue_bg.Pause();
                     }
                     fadeout();
-                    transition = 3;
+                    transition = MENU;
                     move_menu();
 
                 }
@@ -892,11 +892,11 @@ namespace Blockhead
             {
                 key_space = true;
 
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (Game_Active == true)
                     {
-                        if (grabber.dir == 0) //Not moving
+                        if (grabber.dir == NONE) //Not moving
                         {
                             if (grabber.block > -1)
                             {
@@ -935,12 +935,12 @@ namespace Blockhead
             {
                 key_left = true;
 
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (Game_Active == true)
                     {
                         // The move repeats while wantmove holds, and releasing the key clears it.
-                        grabber.wantmove = 3; //Move left on key hold.
+                        grabber.wantmove = LEFT; //Move left on key hold.
                     }
                 }
             }
@@ -949,9 +949,9 @@ namespace Blockhead
                 key_left = false;
                 // Clear only if this key still owns the move. If Right was pressed meanwhile,
                 // releasing Left must not cancel it.
-                if (grabber.wantmove == 3)
+                if (grabber.wantmove == LEFT)
                 {
-                    grabber.wantmove = 0;
+                    grabber.wantmove = NONE;
                 }
             }
 
@@ -959,27 +959,27 @@ namespace Blockhead
             {
                 key_right = true;
 
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (Game_Active == true)
                     {
-                        grabber.wantmove = 4;
+                        grabber.wantmove = RIGHT;
                     }
                 }
             }
             else if (keyboard.IsKeyUp(Keys.Right) && key_right == true)
             {
                 key_right = false;
-                if (grabber.wantmove == 4)
+                if (grabber.wantmove == RIGHT)
                 {
-                    grabber.wantmove = 0;
+                    grabber.wantmove = NONE;
                 }
             }
 
             if (keyboard.IsKeyDown(Keys.Up) && key_up == false)
             {
                 key_up = true;
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (Game_Active == true && cue_bg != null)
                     {
@@ -1005,11 +1005,11 @@ namespace Blockhead
             if (keyboard.IsKeyDown(Keys.Down) && key_down == false)
             {
                 key_down = true;
-                if (GameState == 4)
+                if (GameState == GAME)
                 {
                     if (Game_Active == true)
                     {
-                        if (grabber.dir == 0) //Not moving
+                        if (grabber.dir == NONE) //Not moving
                         {
                             if (grabber.block > -1)
                             {

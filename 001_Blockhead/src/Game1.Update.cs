@@ -246,7 +246,7 @@ namespace Blockhead
                 block[b].status = 0;
                 block[b].change = 0;
                 block[b].frame = 0;
-                block[b].dir = 0;
+                block[b].dir = NONE;
                 block[b].gx = 0;
                 block[b].gy = 0;
                 block[b].is_checked = false;
@@ -298,7 +298,7 @@ namespace Blockhead
                         // newblock returns a negative number when no slot is free. That cell is
                         // left empty and is not counted as a goal.
                         int block_num;
-                        block_num = newblock(9);
+                        block_num = newblock(Z);
                         if (block_num >= 0)
                         {
                             grid[y, x] = 'Z';
@@ -306,11 +306,11 @@ namespace Blockhead
                             block[block_num].gy = y;
                             block[block_num].v.X = puzzle_x + block[block_num].gx * tilesize_x;
                             block[block_num].v.Y = puzzle_y + block[block_num].gy * tilesize_y;
-                            // Goal blocks must be plain colours. Colours 6–8 are redrawn from 0–5,
+                            // Goal blocks must be plain colours. M, K and Q are redrawn from 0–5,
                             // since rnd.Next's upper bound is exclusive.
-                            if (block[block_num].color == 6
-                                || block[block_num].color == 7
-                                || block[block_num].color == 8)	// rainbow and blank
+                            if (block[block_num].color == M
+                                || block[block_num].color == K
+                                || block[block_num].color == Q)
                             {
                                 block[block_num].color = rnd.Next(0, 6);
                             }
@@ -408,12 +408,12 @@ namespace Blockhead
             grabber.gy = 0;
             grabber.v.X = puzzle_x + grabber.gx * tilesize_x - 6 * hdmode;
             grabber.v.Y = -63 * hdmode;
-            grabber.dir = 0;
-            grabber.wantmove = 0;
+            grabber.dir = NONE;
+            grabber.wantmove = NONE;
             grabber.movespeed = 8 * hdmode;
             grabber.status = 1;
             // This may be negative if no block slot is free, so the crane can start empty.
-            grabber.block = newblock(9);    // block number held by grabber
+            grabber.block = newblock(Z);    // block number held by grabber
 
             /* --- conveyor setup --- */
             frame_frame = 0;
@@ -437,9 +437,9 @@ namespace Blockhead
             next2.v.Y = conveyor.v2.Y - 36 * hdmode;
             next3.v.Y = conveyor.v3.Y - 36 * hdmode;
 
-            next1.block = newblock(9);
-            next2.block = newblock(9);
-            next3.block = newblock(9);
+            next1.block = newblock(Z);
+            next2.block = newblock(Z);
+            next3.block = newblock(Z);
 
             // Each preview block is positioned only if newblock gave a slot.
             if (next1.block >= 0)
@@ -554,7 +554,7 @@ namespace Blockhead
 
             Game_Active = true;
             // 4 is the playing state and 3 the menu state, as dispatched in Update.
-            GameState = 4;		// Start off with our game in the Playing state
+            GameState = GAME;		// Start off with our game in the Playing state
 
             game_won = false;
             game_lost = false;
@@ -639,7 +639,7 @@ namespace Blockhead
                 Intro_Lightning();
             }
 
-            if (GameState == 4 && !wait.running)
+            if (GameState == GAME && !wait.running)
             {
                 // Play logic is frozen while wait is running. The goal count is refreshed first so
                 // the steps after it see this frame's total.
@@ -667,7 +667,7 @@ namespace Blockhead
                 // particle updates.
                 Check_Win();
             }
-            else if (GameState == 3)
+            else if (GameState == MENU)
             {
                 big_block_animation();
                 Menu_Control();

@@ -12,34 +12,34 @@ namespace Blockhead
         void Grabber_Control()
         {
             // player moving grabber left
-            if (grabber.dir == 0 && grabber.wantmove == 3 && grid[grabber.gy + 2, grabber.gx - 1] != 'W' && grabber.status == 1)
+            if (grabber.dir == NONE && grabber.wantmove == LEFT && grid[grabber.gy + 2, grabber.gx - 1] != 'W' && grabber.status == 1)
             {
                 grabber.gx--;
-                grabber.dir = 3;
+                grabber.dir = LEFT;
             }
             // player moving right
-            if (grabber.dir == 0 && grabber.wantmove == 4 && grid[grabber.gy + 2, grabber.gx + 1] != 'W' && grabber.status == 1)
+            if (grabber.dir == NONE && grabber.wantmove == RIGHT && grid[grabber.gy + 2, grabber.gx + 1] != 'W' && grabber.status == 1)
             {
                 grabber.gx++;
-                grabber.dir = 4;
+                grabber.dir = RIGHT;
             }
             if (next1.block >= 0)
             {
                 // With nothing held and not yet on duty, the grabber first heads right to the
                 // conveyor.
-                if (grabber.status == 0 && grabber.block == -1 && grabber.dir != 4)
+                if (grabber.status == 0 && grabber.block == -1 && grabber.dir != RIGHT)
                 {
-                    grabber.dir = 4;
+                    grabber.dir = RIGHT;
                 }
                 // The grabber has reached the first conveyor block: it takes the block, turns back
                 // left, and the queue moves up one with a new block made at the far end.
-                if (grabber.status == 0 && grabber.dir == 4 && grabber.v.X >= block[next1.block].v.X)
+                if (grabber.status == 0 && grabber.dir == RIGHT && grabber.v.X >= block[next1.block].v.X)
                 {
-                    grabber.dir = 3;
+                    grabber.dir = LEFT;
                     grabber.block = next1.block;
                     next1.block = next2.block;
                     next2.block = next3.block;
-                    next3.block = newblock(9);
+                    next3.block = newblock(Z);
                     if (next3.block >= 0)
                     {
                         block[next3.block].v.X = next3.v.X;
@@ -47,20 +47,20 @@ namespace Blockhead
                     }
                 }
             }
-            if (grabber.dir == 3 && grabber.status == 1)
+            if (grabber.dir == LEFT && grabber.status == 1)
             {
                 grabber.v.X -= grabber.movespeed;
             }
-            if (grabber.dir == 4 && grabber.status == 1)
+            if (grabber.dir == RIGHT && grabber.status == 1)
             {
                 grabber.v.X += grabber.movespeed;
             }
             // While fetching (status 0) the grabber moves at twice the player speed.
-            if (grabber.dir == 3 && grabber.status == 0)
+            if (grabber.dir == LEFT && grabber.status == 0)
             {
                 grabber.v.X -= grabber.movespeed * 2;
             }
-            if (grabber.dir == 4 && grabber.status == 0)
+            if (grabber.dir == RIGHT && grabber.status == 0)
             {
                 grabber.v.X += grabber.movespeed * 2;
             }
@@ -68,9 +68,9 @@ namespace Blockhead
             // + 156. The check is made only when the grabber holds a block, or when it holds none
             // and the conveyor is empty too, so an empty grabber does not stop on the way to
             // fetch.
-            if (grabber.dir == 3 && grabber.block > -1 && grabber.v.X <= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
+            if (grabber.dir == LEFT && grabber.block > -1 && grabber.v.X <= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
             {
-                grabber.dir = 0;
+                grabber.dir = NONE;
                 // Arriving back over the well switches the grabber from fetching to player
                 // control.
                 if (grabber.status == 0)
@@ -78,25 +78,25 @@ namespace Blockhead
                     grabber.status = 1;
                 }
             }
-            else if (grabber.dir == 3 && grabber.block == -1 && next1.block == -1 && grabber.v.X <= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
+            else if (grabber.dir == LEFT && grabber.block == -1 && next1.block == -1 && grabber.v.X <= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
             {
-                grabber.dir = 0;
+                grabber.dir = NONE;
                 if (grabber.status == 0)
                 {
                     grabber.status = 1;
                 }
             }
-            if (grabber.dir == 4 && grabber.block > -1 && grabber.v.X >= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
+            if (grabber.dir == RIGHT && grabber.block > -1 && grabber.v.X >= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
             {
-                grabber.dir = 0;
+                grabber.dir = NONE;
                 if (grabber.status == 0)
                 {
                     grabber.status = 1;
                 }
             }
-            else if (grabber.dir == 4 && grabber.block == -1 && next1.block == -1 && grabber.v.X >= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
+            else if (grabber.dir == RIGHT && grabber.block == -1 && next1.block == -1 && grabber.v.X >= puzzle_x + grabber.gx * tilesize_x - (52 * hdmode - tilesize_x) / 2)
             {
-                grabber.dir = 0;
+                grabber.dir = NONE;
                 if (grabber.status == 0)
                 {
                     grabber.status = 1;
@@ -278,7 +278,7 @@ namespace Blockhead
             // most one slot per update.
             if (next3.block == -1)
             {
-                next3.block = newblock(9);
+                next3.block = newblock(Z);
                 if (next3.block >= 0)
                 {
                     block[next3.block].v.X = next3.v.X;
@@ -309,12 +309,12 @@ namespace Blockhead
         {
             for (int index = 0; index < max_blocks; index++)
             {
-                if (block[index].status == 1 && block[index].dir == 2)
+                if (block[index].status == 1 && block[index].dir == DOWN)
                 {
                     block[index].v.Y += gravity;
                     if (block[index].v.Y >= puzzle_y + block[index].gy * tilesize_y)
                     {
-                        block[index].dir = 0;
+                        block[index].dir = NONE;
                         grid[block[index].gy, block[index].gx] = color2char(block[index].color);
                         num[block[index].gy, block[index].gx] = index;
                         block[index].is_checked = false;
@@ -329,11 +329,11 @@ namespace Blockhead
                 // A resting block with an empty cell below starts falling again. Blocks held by
                 // the grabber or on the conveyor are skipped, since their gx and gy do not stand
                 // for a place in the well.
-                if (block[index].status == 1 && block[index].dir == 0 && grid[block[index].gy + 1, block[index].gx] == '.' && index != grabber.block && index != next1.block && index != next2.block && index != next3.block)
+                if (block[index].status == 1 && block[index].dir == NONE && grid[block[index].gy + 1, block[index].gx] == '.' && index != grabber.block && index != next1.block && index != next2.block && index != next3.block)
                 {
                     // The grid cell below is claimed at once, before the block gets there, so no
                     // other block can fall into the same cell; num is written only when it lands.
-                    block[index].dir = 2;
+                    block[index].dir = DOWN;
                     grid[block[index].gy, block[index].gx] = '.';
                     num[block[index].gy, block[index].gx] = -1;
                     block[index].gy++;
@@ -353,7 +353,7 @@ namespace Blockhead
                 // again.
                 if (block[index].status == 1 && block[index].is_checked == false)
                 {
-                    if (block[index].dir == 0)
+                    if (block[index].dir == NONE)
                     {
                         block[index].is_checked = true;
                         if (block[index].color == R)
@@ -543,7 +543,7 @@ namespace Blockhead
                             // All three blocks must be resting and not already animating; this
                             // stops one line from scoring again on every update while its blocks
                             // clear, and stops a block still falling from taking part.
-                            if (block[num[y, x - 1]].dir == 0 && block[num[y, x]].dir == 0 && block[num[y, x + 1]].dir == 0 && block[num[y, x - 1]].change == 0 && block[num[y, x]].change == 0 && block[num[y, x + 1]].change == 0)
+                            if (block[num[y, x - 1]].dir == NONE && block[num[y, x]].dir == NONE && block[num[y, x + 1]].dir == NONE && block[num[y, x - 1]].change == 0 && block[num[y, x]].change == 0 && block[num[y, x + 1]].change == 0)
                             {
                                 // -2 marks a block as the seed for the same-colour flood fill
                                 // below, not yet as cleared.
@@ -556,7 +556,7 @@ namespace Blockhead
                         }
                         if (num[y - 1, x] >= 0 && num[y + 1, x] >= 0 && grid[y - 1, x] == grid[y, x] && grid[y + 1, x] == grid[y, x])
                         {
-                            if (block[num[y - 1, x]].dir == 0 && block[num[y, x]].dir == 0 && block[num[y + 1, x]].dir == 0 && block[num[y - 1, x]].change == 0 && block[num[y, x]].change == 0 && block[num[y + 1, x]].change == 0)
+                            if (block[num[y - 1, x]].dir == NONE && block[num[y, x]].dir == NONE && block[num[y + 1, x]].dir == NONE && block[num[y - 1, x]].change == 0 && block[num[y, x]].change == 0 && block[num[y + 1, x]].change == 0)
                             {
                                 block[num[y - 1, x]].change = -2;
                                 block[num[y, x]].change = -2;
@@ -570,26 +570,26 @@ namespace Blockhead
                     {
                         if (grid[y, x] == 'K')
                         {
-                            if (block[num[y, x]].dir == 0 && block[num[y, x]].change == 0)
+                            if (block[num[y, x]].dir == NONE && block[num[y, x]].change == 0)
                             {
                                 block[num[y, x]].change = -1;
                                 particle_smoke(Convert.ToInt16(block[num[y, x]].v.X + tilesize_x / 2), Convert.ToInt16(block[num[y, x]].v.Y + tilesize_y / 2));
                                 // A bomb clears its four resting neighbours whatever their colour,
                                 // including ones already marked -2, which turns them straight to
                                 // -1 so they do not seed the flood fill.
-                                if (num[y, x - 1] > -1 && block[num[y, x - 1]].dir == 0 && block[num[y, x - 1]].change <= 0)
+                                if (num[y, x - 1] > -1 && block[num[y, x - 1]].dir == NONE && block[num[y, x - 1]].change <= 0)
                                 {
                                     block[num[y, x - 1]].change = -1;
                                 }
-                                if (num[y, x + 1] >= 0 && block[num[y, x + 1]].dir == 0 && block[num[y, x + 1]].change <= 0)
+                                if (num[y, x + 1] >= 0 && block[num[y, x + 1]].dir == NONE && block[num[y, x + 1]].change <= 0)
                                 {
                                     block[num[y, x + 1]].change = -1;
                                 }
-                                if (num[y + 1, x] >= 0 && block[num[y + 1, x]].dir == 0 && block[num[y + 1, x]].change <= 0)
+                                if (num[y + 1, x] >= 0 && block[num[y + 1, x]].dir == NONE && block[num[y + 1, x]].change <= 0)
                                 {
                                     block[num[y + 1, x]].change = -1;
                                 }
-                                if (num[y - 1, x] >= 0 && block[num[y - 1, x]].dir == 0 && block[num[y - 1, x]].change <= 0)
+                                if (num[y - 1, x] >= 0 && block[num[y - 1, x]].dir == NONE && block[num[y - 1, x]].change <= 0)
                                 {
                                     block[num[y - 1, x]].change = -1;
                                 }
@@ -598,7 +598,7 @@ namespace Blockhead
                         }
                         if (grid[y, x] == 'Q')
                         {
-                            if (block[num[y, x]].dir == 0 && block[num[y, x]].change == 0)
+                            if (block[num[y, x]].dir == NONE && block[num[y, x]].change == 0)
                             {
                                 // The rainbow block is given a random value in 0 to 6 from
                                 // changecolor, and its left, right and lower neighbours are
@@ -651,19 +651,19 @@ namespace Blockhead
                             // The change range 0 to -1 keeps blocks that are mid recolour
                             // animation (change 1 or 2) out of the spread, and destroy_checked
                             // stops a block already handled on this call from being marked again.
-                            if (num[y2, x2 - 1] >= 0 && block[num[y2, x2 - 1]].color == block[num[y2, x2]].color && block[num[y2, x2 - 1]].change <= 0 && block[num[y2, x2 - 1]].change >= -1 && block[num[y2, x2 - 1]].dir == 0 && block[num[y2, x2 - 1]].destroy_checked == false)
+                            if (num[y2, x2 - 1] >= 0 && block[num[y2, x2 - 1]].color == block[num[y2, x2]].color && block[num[y2, x2 - 1]].change <= 0 && block[num[y2, x2 - 1]].change >= -1 && block[num[y2, x2 - 1]].dir == NONE && block[num[y2, x2 - 1]].destroy_checked == false)
                             {
                                 block[num[y2, x2 - 1]].change = -2;
                             }
-                            if (num[y2, x2 + 1] >= 0 && block[num[y2, x2 + 1]].color == block[num[y2, x2]].color && block[num[y2, x2 + 1]].change <= 0 && block[num[y2, x2 + 1]].change >= -1 && block[num[y2, x2 + 1]].dir == 0 && block[num[y2, x2 + 1]].destroy_checked == false)
+                            if (num[y2, x2 + 1] >= 0 && block[num[y2, x2 + 1]].color == block[num[y2, x2]].color && block[num[y2, x2 + 1]].change <= 0 && block[num[y2, x2 + 1]].change >= -1 && block[num[y2, x2 + 1]].dir == NONE && block[num[y2, x2 + 1]].destroy_checked == false)
                             {
                                 block[num[y2, x2 + 1]].change = -2;
                             }
-                            if (num[y2 - 1, x2] >= 0 && block[num[y2 - 1, x2]].color == block[num[y2, x2]].color && block[num[y2 - 1, x2]].change <= 0 && block[num[y2 - 1, x2]].change >= -1 && block[num[y2 - 1, x2]].dir == 0 && block[num[y2 - 1, x2]].destroy_checked == false)
+                            if (num[y2 - 1, x2] >= 0 && block[num[y2 - 1, x2]].color == block[num[y2, x2]].color && block[num[y2 - 1, x2]].change <= 0 && block[num[y2 - 1, x2]].change >= -1 && block[num[y2 - 1, x2]].dir == NONE && block[num[y2 - 1, x2]].destroy_checked == false)
                             {
                                 block[num[y2 - 1, x2]].change = -2;
                             }
-                            if (num[y2 + 1, x2] >= 0 && block[num[y2 + 1, x2]].color == block[num[y2, x2]].color && block[num[y2 + 1, x2]].change <= 0 && block[num[y2 + 1, x2]].change >= -1 && block[num[y2 + 1, x2]].dir == 0 && block[num[y2 + 1, x2]].destroy_checked == false)
+                            if (num[y2 + 1, x2] >= 0 && block[num[y2 + 1, x2]].color == block[num[y2, x2]].color && block[num[y2 + 1, x2]].change <= 0 && block[num[y2 + 1, x2]].change >= -1 && block[num[y2 + 1, x2]].dir == NONE && block[num[y2 + 1, x2]].destroy_checked == false)
                             {
                                 block[num[y2 + 1, x2]].change = -2;
                             }
@@ -728,7 +728,7 @@ namespace Blockhead
                                 block[index].frame = 0;
                             }
                         }
-                        else if (block[index].color == 6)
+                        else if (block[index].color == M)
                         {
                             block[index].frame = 0;
                         }
@@ -807,7 +807,7 @@ namespace Blockhead
                                 block[index].status = 0;
                                 block[index].change = 0;
                                 block[index].frame = 0;
-                                block[index].dir = 0;
+                                block[index].dir = NONE;
                                 block[index].goal_block = 0;
                                 grid[block[index].gy, block[index].gx] = '.';
                                 num[block[index].gy, block[index].gx] = -1;
@@ -829,7 +829,7 @@ namespace Blockhead
                                 block[index].status = 0;
                                 block[index].change = 0;
                                 block[index].frame = 0;
-                                block[index].dir = 0;
+                                block[index].dir = NONE;
                                 // Bombs set goal_block to -1, not 0, when removed; Check_Win only
                                 // looks for 1, so either value takes the block out of the win
                                 // test.
@@ -923,7 +923,7 @@ namespace Blockhead
                     // well does not count as full.
                     for (int index = 0; index < max_blocks; index++)
                     {
-                        if (block[index].dir != 0 || block[index].change != 0)
+                        if (block[index].dir != NONE || block[index].change != 0)
                         {
                             game_lost = false;
                         }

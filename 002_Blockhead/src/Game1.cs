@@ -1562,7 +1562,7 @@ namespace Blockhead
                     // then num has no entry for it, so matching and color changes skip it.
                     if ((int)block[i].v.Y >= puzzle_y + block[i].gy * tilesize_y)
                     {
-                        block[i].dir = 0;
+                        block[i].dir = NONE;
                         grid[block[i].gy, block[i].gx] = color2char(block[i].color);
                         num[block[i].gy, block[i].gx] = i;
                         // Clearing is_checked lets Color_Change apply this block's mixing to its
@@ -1581,7 +1581,7 @@ namespace Blockhead
                 // A settled block with empty space below starts falling, unless it is being held
                 // by the crane or waiting on the conveyor. Its grid cell is taken at once so
                 // nothing else moves into it.
-                if (block[i].status == 1 && block[i].dir == 0 && grid[block[i].gy + 1, block[i].gx] == '.' && i != grabber.block
+                if (block[i].status == 1 && block[i].dir == NONE && grid[block[i].gy + 1, block[i].gx] == '.' && i != grabber.block
                     && i != next1.block && i != next2.block && i != next3.block)
                 {
                     block[i].dir = DOWN;
@@ -1602,7 +1602,7 @@ namespace Blockhead
 
                 // Each block mixes with its neighbours once per landing. Only the cell below and
                 // the left and right cells are checked, never the cell above.
-                if (block[i].status == 1 && block[i].is_checked == false && block[i].dir == 0)
+                if (block[i].status == 1 && block[i].is_checked == false && block[i].dir == NONE)
                 {
                     block[i].is_checked = true;
 
@@ -1673,7 +1673,7 @@ namespace Blockhead
                     // A horizontal run of three settled, unchanging, basic-color blocks is marked
                     // -2, which seeds the flood fill below.
                     if (num[iy, ix] >= 0 && num[iy, ix - 1] >= 0 && num[iy, ix + 1] >= 0 && iscolor(grid[iy, ix]) && grid[iy, ix - 1] == grid[iy, ix] && grid[iy, ix + 1] == grid[iy, ix] &&
-                        block[num[iy, ix - 1]].dir == 0 && block[num[iy, ix]].dir == 0 && block[num[iy, ix + 1]].dir == 0 &&
+                        block[num[iy, ix - 1]].dir == NONE && block[num[iy, ix]].dir == NONE && block[num[iy, ix + 1]].dir == NONE &&
                         block[num[iy, ix - 1]].change == 0 && block[num[iy, ix]].change == 0 && block[num[iy, ix + 1]].change == 0)
                     {
                         block[num[iy, ix - 1]].change = -2;
@@ -1685,7 +1685,7 @@ namespace Blockhead
 
 
                     if (num[iy, ix] >= 0 && num[iy - 1, ix] >= 0 && num[iy + 1, ix] >= 0 && iscolor(grid[iy, ix]) && grid[iy - 1, ix] == grid[iy, ix] && grid[iy + 1, ix] == grid[iy, ix] &&
-                        block[num[iy - 1, ix]].dir == 0 && block[num[iy, ix]].dir == 0 && block[num[iy + 1, ix]].dir == 0 &&
+                        block[num[iy - 1, ix]].dir == NONE && block[num[iy, ix]].dir == NONE && block[num[iy + 1, ix]].dir == NONE &&
                         block[num[iy - 1, ix]].change == 0 && block[num[iy, ix]].change == 0 && block[num[iy + 1, ix]].change == 0)
                     {
                         block[num[iy - 1, ix]].change = -2;
@@ -1700,32 +1700,32 @@ namespace Blockhead
                         // A settled bomb is destroyed along with its four orthogonal neighbours.
                         // Blocks already in a positive or negative change are left out, because
                         // change <= 0 is required.
-                        if (grid[iy, ix] == 'K' && block[num[iy, ix]].dir == 0 && block[num[iy, ix]].change == 0)
+                        if (grid[iy, ix] == 'K' && block[num[iy, ix]].dir == NONE && block[num[iy, ix]].change == 0)
                         {
                             block[num[iy, ix]].change = -1;
 
                             particle_smoke(Convert.ToInt16(block[num[iy, ix]].v.X + (tilesize_x / 2)), Convert.ToInt16(block[num[iy, ix]].v.Y + (tilesize_y / 2)));
 
                             if (num[iy, ix - 1] > -1)
-                                if (block[num[iy, ix - 1]].dir == 0 && block[num[iy, ix - 1]].change <= 0)
+                                if (block[num[iy, ix - 1]].dir == NONE && block[num[iy, ix - 1]].change <= 0)
                                     block[num[iy, ix - 1]].change = -1;
 
                             if (num[iy, ix + 1] >= 0)
-                                if (block[num[iy, ix + 1]].dir == 0 && block[num[iy, ix + 1]].change <= 0)
+                                if (block[num[iy, ix + 1]].dir == NONE && block[num[iy, ix + 1]].change <= 0)
                                     block[num[iy, ix + 1]].change = -1;
 
                             if (num[iy + 1, ix] >= 0)
-                                if (block[num[iy + 1, ix]].dir == 0 && block[num[iy + 1, ix]].change <= 0)
+                                if (block[num[iy + 1, ix]].dir == NONE && block[num[iy + 1, ix]].change <= 0)
                                     block[num[iy + 1, ix]].change = -1;
 
                             if (num[iy - 1, ix] >= 0)
-                                if (block[num[iy - 1, ix]].dir == 0 && block[num[iy - 1, ix]].change <= 0)
+                                if (block[num[iy - 1, ix]].dir == NONE && block[num[iy - 1, ix]].change <= 0)
                                     block[num[iy - 1, ix]].change = -1;
 
                             sound_destroy = true;
                         }
 
-                        if (grid[iy, ix] == 'Q' && block[num[iy, ix]].dir == 0 && block[num[iy, ix]].change == 0)
+                        if (grid[iy, ix] == 'Q' && block[num[iy, ix]].dir == NONE && block[num[iy, ix]].change == 0)
                         {
                             // A rainbow block rerolls itself and its left, right and lower
                             // neighbours over 0 to 6, so the result can include M.
@@ -1775,19 +1775,19 @@ namespace Blockhead
                                 block[num[iy, ix]].destroy_checked = true;
 
                                 if (num[iy, ix - 1] >= 0)
-                                    if (block[num[iy, ix - 1]].color == block[num[iy, ix]].color && block[num[iy, ix - 1]].change <= 0 && block[num[iy, ix - 1]].change >= -1 && block[num[iy, ix - 1]].dir == 0 && block[num[iy, ix - 1]].destroy_checked == false)
+                                    if (block[num[iy, ix - 1]].color == block[num[iy, ix]].color && block[num[iy, ix - 1]].change <= 0 && block[num[iy, ix - 1]].change >= -1 && block[num[iy, ix - 1]].dir == NONE && block[num[iy, ix - 1]].destroy_checked == false)
                                         block[num[iy, ix - 1]].change = -2;
 
                                 if (num[iy, ix + 1] >= 0)
-                                    if (block[num[iy, ix + 1]].color == block[num[iy, ix]].color && block[num[iy, ix + 1]].change <= 0 && block[num[iy, ix + 1]].change >= -1 && block[num[iy, ix + 1]].dir == 0 && block[num[iy, ix + 1]].destroy_checked == false)
+                                    if (block[num[iy, ix + 1]].color == block[num[iy, ix]].color && block[num[iy, ix + 1]].change <= 0 && block[num[iy, ix + 1]].change >= -1 && block[num[iy, ix + 1]].dir == NONE && block[num[iy, ix + 1]].destroy_checked == false)
                                         block[num[iy, ix + 1]].change = -2;
 
                                 if (num[iy - 1, ix] >= 0)
-                                    if (block[num[iy - 1, ix]].color == block[num[iy, ix]].color && block[num[iy - 1, ix]].change <= 0 && block[num[iy - 1, ix]].change >= -1 && block[num[iy - 1, ix]].dir == 0 && block[num[iy - 1, ix]].destroy_checked == false)
+                                    if (block[num[iy - 1, ix]].color == block[num[iy, ix]].color && block[num[iy - 1, ix]].change <= 0 && block[num[iy - 1, ix]].change >= -1 && block[num[iy - 1, ix]].dir == NONE && block[num[iy - 1, ix]].destroy_checked == false)
                                         block[num[iy - 1, ix]].change = -2;
 
                                 if (num[iy + 1, ix] >= 0)
-                                    if (block[num[iy + 1, ix]].color == block[num[iy, ix]].color && block[num[iy + 1, ix]].change <= 0 && block[num[iy + 1, ix]].change >= -1 && block[num[iy + 1, ix]].dir == 0 && block[num[iy + 1, ix]].destroy_checked == false)
+                                    if (block[num[iy + 1, ix]].color == block[num[iy, ix]].color && block[num[iy + 1, ix]].change <= 0 && block[num[iy + 1, ix]].change >= -1 && block[num[iy + 1, ix]].dir == NONE && block[num[iy + 1, ix]].destroy_checked == false)
                                         block[num[iy + 1, ix]].change = -2;
                             }
                         }
@@ -1922,7 +1922,7 @@ namespace Blockhead
                                 block[i].status = 0;
                                 block[i].change = 0;
                                 block[i].frame = 0;
-                                block[i].dir = 0;
+                                block[i].dir = NONE;
                                 block[i].goal_block = 0;
                                 grid[block[i].gy, block[i].gx] = '.';
                                 num[block[i].gy, block[i].gx] = -1;
@@ -1944,7 +1944,7 @@ namespace Blockhead
                                 block[i].status = 0;
                                 block[i].change = 0;
                                 block[i].frame = 0;
-                                block[i].dir = 0;
+                                block[i].dir = NONE;
                                 // A bomb leaves goal_block at -1, not 0. That still takes it out
                                 // of the win and counter checks, which look only for 1.
                                 block[i].goal_block = -1;
@@ -2045,7 +2045,7 @@ namespace Blockhead
                     // still open up, so no loss is declared while that is going on.
                     for (int i = 0; i <= max_blocks - 1; i++)
                     {
-                        if (block[i].dir != 0 || block[i].change != 0)
+                        if (block[i].dir != NONE || block[i].change != 0)
                             game_lost = false;
                     }
 
@@ -2372,7 +2372,7 @@ namespace Blockhead
                     block[i].color = color;
                 }
 
-                block[i].dir = 0;
+                block[i].dir = NONE;
                 block[i].frame = 0;
                 block[i].colorframe = 0;
                 // A new block starts as already checked, so Color_Change ignores it until a drop
