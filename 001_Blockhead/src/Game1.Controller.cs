@@ -334,7 +334,7 @@ namespace Blockhead
                         {
                             // Left lowers the pending difficulty and stops at 1. The value is
                             // changed, the matching sprite is set, and the click sound plays only
-                            // if the value actually moved. A value equal to tiles_y shows the 10
+                            // if the value actually moved. A value of 10 shows the 10
                             // sprite.
                             if (option_difficulty_next > 1)
                             {
@@ -375,7 +375,7 @@ namespace Blockhead
                                 {
                                     options_difficulty_expander.change_sprite(options_difficulty_9_sprite);
                                 }
-                                else if (option_difficulty_next == tiles_y)
+                                else if (option_difficulty_next == 10)
                                 {
                                     options_difficulty_expander.change_sprite(options_difficulty_10_sprite);
                                 }
@@ -493,9 +493,9 @@ namespace Blockhead
                         }
                         else if (options_selection == 3 && !Guide.IsTrialMode)
                         {
-                            // Right raises the pending difficulty and stops at tiles_y. Nothing
+                            // Right raises the pending difficulty and stops at 10. Nothing
                             // happens, including no sound, once the cap is reached.
-                            if (option_difficulty_next < tiles_y)
+                            if (option_difficulty_next < 10)
                             {
                                 option_difficulty_next++;
                                 if (option_difficulty_next == 1)
@@ -534,7 +534,7 @@ namespace Blockhead
                                 {
                                     options_difficulty_expander.change_sprite(options_difficulty_9_sprite);
                                 }
-                                else if (option_difficulty_next == tiles_y)
+                                else if (option_difficulty_next == 10)
                                 {
                                     options_difficulty_expander.change_sprite(options_difficulty_10_sprite);
                                 }
@@ -828,9 +828,9 @@ namespace Blockhead
                     }
                     else if (options_selection == 3 && !Guide.IsTrialMode)
                     {
-                        // A cycles the pending difficulty. Going past tiles_y wraps back to 1.
+                        // A cycles the pending difficulty. Going past 10 wraps back to 1.
                         option_difficulty_next++;
-                        if (option_difficulty_next > tiles_y)
+                        if (option_difficulty_next > 10)
                         {
                             option_difficulty_next = 1;
                         }
@@ -870,7 +870,7 @@ namespace Blockhead
                         {
                             options_difficulty_expander.change_sprite(options_difficulty_9_sprite);
                         }
-                        else if (option_difficulty_next == tiles_y)
+                        else if (option_difficulty_next == 10)
                         {
                             options_difficulty_expander.change_sprite(options_difficulty_10_sprite);
                         }

@@ -115,10 +115,10 @@ namespace Blockhead
 				
 				spriteBatch.Draw(chart_sprite,chart.v,Color.White);
 
-				// Chart cells are square, Max_Effects times hdmode on a side. The same rectangle
+				// Chart cells are square, 20 times hdmode on a side. The same rectangle
 				// is reused for all six chart pieces below.
-				texture_portion.Width = Max_Effects*hdmode;
-				texture_portion.Height = Max_Effects*hdmode;
+				texture_portion.Width = 20*hdmode;
+				texture_portion.Height = 20*hdmode;
 				// Sheet rows are one pixel in from the edge, and each cell takes its height plus a
 				// one-pixel gap: 41 per row in hd, 21 otherwise. For example, block0 = 3 gives Y =
 				// 124 in hd and 64 otherwise.
@@ -303,7 +303,7 @@ namespace Blockhead
 					texture_portion.X=1;
 					texture_portion.Y=1+conveyor.frame*21;
 					texture_portion.Width=66;
-					texture_portion.Height=Max_Effects;
+					texture_portion.Height=20;
 				}
 				spriteBatch.Draw(conveyor_sprite,conveyor.v1,texture_portion,Color.White);
 				if(hdmode==2)
@@ -324,7 +324,7 @@ namespace Blockhead
 					texture_portion.X=68;
 					texture_portion.Y=1+conveyor.frame*21;
 					texture_portion.Width=64;
-					texture_portion.Height=Max_Effects;
+					texture_portion.Height=20;
 				}
 
 				// The section is tiled to the right until it passes the screen's right edge. The
@@ -550,7 +550,7 @@ namespace Blockhead
 				{
 					spriteBatch.Draw(box_9_sprite,box_numbers.v,Color.White);
 				}
-				else if(option_difficulty_next==tiles_y)
+				else if(option_difficulty_next==10)
 				{
 					spriteBatch.Draw(box_10_sprite,box_numbers.v,Color.White);
 				}
@@ -592,7 +592,7 @@ namespace Blockhead
 				{
 					spriteBatch.Draw(box_9_sprite,box_numbers2.v,Color.White);
 				}
-				else if(option_height==tiles_y)
+				else if(option_height==10)
 				{
 					spriteBatch.Draw(box_10_sprite,box_numbers2.v,Color.White);
 				}
@@ -614,7 +614,7 @@ namespace Blockhead
 				// draw block counter (goal_blocks)
 				v = block_counter.v;
 				// special case: <10 blocks
-				if(goal_blocks < tiles_y)
+				if(goal_blocks < 10)
 				{
 					v.X += counter_0_sprite.Width/2;
 				}
@@ -636,7 +636,7 @@ namespace Blockhead
                                 
 				// The tens digit is drawn only for larger counts, so a leading zero never appears.
 				// The units digit then moves 35*hdmode to the right.
-				if(goal_blocks >= tiles_y) {                    
+				if(goal_blocks >= 10) {                    
 					if (s.Substring (1, 1) == "1")
 						spriteBatch.Draw (counter_1_sprite, v, Color.White * opacity2);
 				    if (s.Substring (1, 1) == "2")
@@ -692,7 +692,7 @@ namespace Blockhead
 					// The left edge is chosen by digit count so the visible digits stay centred.
 					// One digit starts 2.5 widths left of centre, two digits 2 widths and three
 					// digits 1.5 widths, with digits 40*hdmode apart.
-					if(timer.time<tiles_y)
+					if(timer.time<10)
 					{timer.v.X = screen_x_offset + Convert.ToSingle(screen_width/2-timer_0_sprite.Width*2.5);}
 					else if(timer.time<100){timer.v.X = screen_x_offset + screen_width/2-timer_0_sprite.Width*2;}
 					else
@@ -737,7 +737,7 @@ namespace Blockhead
 					}
 					// Tens and units sit at fixed offsets of 40 and 80 (times hdmode) from
 					// timer.v, whatever X was chosen above.
-					if(timer.time>=tiles_y)
+					if(timer.time>=10)
 					{
 						v=timer.v;
 						v.X=timer.v.X+40*hdmode;
@@ -811,10 +811,10 @@ namespace Blockhead
 				
 				if(game_won==true)
 				{
-					// Each frame after a win has a 2-in-Max_Effects chance of launching a firework
+					// Each frame after a win has a 2-in-20 chance of launching a firework
 					// at a random on-screen spot with one of seven colours. sound_p asks for its
 					// sound.
-					if(rnd.Next(0,Max_Effects)<2)
+					if(rnd.Next(0,20)<2)
 					{
 						particle_firework(rnd.Next(0,7),rnd.Next(screen_x_offset,screen_x_offset+screen_width),
 						                        rnd.Next(screen_y_offset,screen_y_offset+screen_height));
@@ -823,13 +823,13 @@ namespace Blockhead
 					
 					youwin_bounce.bounce(spriteBatch,youwin_sprite,
 					        screen_x_offset+screen_width/2,screen_y_offset+screen_height/2,
-					        Max_Effects,4,5);
+					        20,4,5);
 				}
 				else if(game_lost==true)
 				{
 					youlose_bounce.bounce(spriteBatch,youlose_sprite,
 					        screen_x_offset+screen_width/2,screen_y_offset+screen_height/2,
-					        Max_Effects,4,5);
+					        20,4,5);
 				}
 				
 				// The dimming fade is drawn every frame, before the overlay, so the options sit
@@ -850,12 +850,12 @@ namespace Blockhead
 					if(options_newgame_expander.expand_activated==true)
 					{
 						options_newgame_expander.expand(spriteBatch,Convert.ToInt32(options_newgame.v.X),
-						        Convert.ToInt32(options_newgame.v.Y),1.2,tiles_y,255);
+						        Convert.ToInt32(options_newgame.v.Y),1.2,10,255);
 					}
 					else if(options_newgame_expander.deflate_activated==true)
 					{
 						options_newgame_expander.deflate(spriteBatch,Convert.ToInt32(options_newgame.v.X),
-						        Convert.ToInt32(options_newgame.v.Y),tiles_y,255);
+						        Convert.ToInt32(options_newgame.v.Y),10,255);
 					}
 					else
 					{
@@ -868,11 +868,11 @@ namespace Blockhead
 					// sound
 					if(options_sound_expander.expand_activated==true)
 					{
-						options_sound_expander.expand(spriteBatch,Convert.ToInt32(options_sound.v.X),Convert.ToInt32(options_sound.v.Y),1.2,tiles_y,255);
+						options_sound_expander.expand(spriteBatch,Convert.ToInt32(options_sound.v.X),Convert.ToInt32(options_sound.v.Y),1.2,10,255);
 					}
 					else if(options_sound_expander.deflate_activated==true)
 					{
-						options_sound_expander.deflate(spriteBatch,Convert.ToInt32(options_sound.v.X),Convert.ToInt32(options_sound.v.Y),tiles_y,255);
+						options_sound_expander.deflate(spriteBatch,Convert.ToInt32(options_sound.v.X),Convert.ToInt32(options_sound.v.Y),10,255);
 					}
 					else
 					{
@@ -891,11 +891,11 @@ namespace Blockhead
 					// music
 					if(options_music_expander.expand_activated==true)
 					{
-						options_music_expander.expand(spriteBatch,Convert.ToInt32(options_music.v.X),Convert.ToInt32(options_music.v.Y),1.2,tiles_y,255);
+						options_music_expander.expand(spriteBatch,Convert.ToInt32(options_music.v.X),Convert.ToInt32(options_music.v.Y),1.2,10,255);
 					}
 					else if(options_music_expander.deflate_activated==true)
 					{
-						options_music_expander.deflate(spriteBatch,Convert.ToInt32(options_music.v.X),Convert.ToInt32(options_music.v.Y),tiles_y,255);
+						options_music_expander.deflate(spriteBatch,Convert.ToInt32(options_music.v.X),Convert.ToInt32(options_music.v.Y),10,255);
 					}
 					else
 					{
@@ -915,11 +915,11 @@ namespace Blockhead
 					if(options_difficulty_expander.expand_activated==true)
 					{
 						options_difficulty_expander.expand(spriteBatch,Convert.ToInt32(options_difficulty.v.X),
-						        Convert.ToInt32(options_difficulty.v.Y),1.2,tiles_y,255);
+						        Convert.ToInt32(options_difficulty.v.Y),1.2,10,255);
 					}
 					else if(options_difficulty_expander.deflate_activated==true)
 					{
-						options_difficulty_expander.deflate(spriteBatch,Convert.ToInt32(options_difficulty.v.X),Convert.ToInt32(options_difficulty.v.Y),tiles_y,255);
+						options_difficulty_expander.deflate(spriteBatch,Convert.ToInt32(options_difficulty.v.X),Convert.ToInt32(options_difficulty.v.Y),10,255);
 					}
 					else
 					{
@@ -961,7 +961,7 @@ namespace Blockhead
 			      		{
 							spriteBatch.Draw(options_difficulty_9_sprite,v,Color.White);
 						}
-			      		else if(option_difficulty_next==tiles_y)
+			      		else if(option_difficulty_next==10)
 			      		{
 							spriteBatch.Draw(options_difficulty_10_sprite,v,Color.White);
 						}
@@ -971,12 +971,12 @@ namespace Blockhead
 					if(options_height_expander.expand_activated==true)
 					{
 						options_height_expander.expand(spriteBatch,Convert.ToInt32(options_height.v.X),
-						        Convert.ToInt32(options_height.v.Y),1.2,tiles_y,255);
+						        Convert.ToInt32(options_height.v.Y),1.2,10,255);
 					}
 					else if(options_height_expander.deflate_activated==true)
 					{
 						options_height_expander.deflate(spriteBatch,Convert.ToInt32(options_height.v.X),
-						        Convert.ToInt32(options_height.v.Y),tiles_y,255);
+						        Convert.ToInt32(options_height.v.Y),10,255);
 					}
 					else
 					{
@@ -1018,12 +1018,12 @@ namespace Blockhead
 					if(options_timer_expander.expand_activated==true)
 					{
 						options_timer_expander.expand(spriteBatch,Convert.ToInt32(options_timer.v.X),
-						        Convert.ToInt32(options_timer.v.Y),1.2,tiles_y,255);
+						        Convert.ToInt32(options_timer.v.Y),1.2,10,255);
 					}
 					else if(options_timer_expander.deflate_activated==true)
 					{
 						options_timer_expander.deflate(spriteBatch,Convert.ToInt32(options_timer.v.X),
-						        Convert.ToInt32(options_timer.v.Y),tiles_y,255);
+						        Convert.ToInt32(options_timer.v.Y),10,255);
 					}
 					else
 					{
@@ -1043,12 +1043,12 @@ namespace Blockhead
 					if(options_menu_expander.expand_activated==true)
 					{
 						options_menu_expander.expand(spriteBatch,Convert.ToInt32(options_menu.v.X),
-						        Convert.ToInt32(options_menu.v.Y),1.2,tiles_y,255);
+						        Convert.ToInt32(options_menu.v.Y),1.2,10,255);
 					}
 					else if(options_menu_expander.deflate_activated==true)
 					{
 						options_menu_expander.deflate(spriteBatch,Convert.ToInt32(options_menu.v.X),
-						        Convert.ToInt32(options_menu.v.Y),tiles_y,255);
+						        Convert.ToInt32(options_menu.v.Y),10,255);
 					}
 					else
 					{
@@ -1125,12 +1125,12 @@ namespace Blockhead
 						// middle of their sprite. Credits instead uses its own centre on both
 						// axes.
 						menu_resume_expander.expand(spriteBatch,screen_x_offset+screen_width/2,
-						        Convert.ToInt16(menu_resume.v.Y+menu_resume_sprite.Height/2),1.3,tiles_y,255);
+						        Convert.ToInt16(menu_resume.v.Y+menu_resume_sprite.Height/2),1.3,10,255);
 					}
 					else if(menu_resume_expander.deflate_activated==true)
 					{
 						menu_resume_expander.deflate(spriteBatch,screen_x_offset+screen_width/2,
-						        Convert.ToInt16(menu_resume.v.Y+menu_resume_sprite.Height/2),tiles_y,255);
+						        Convert.ToInt16(menu_resume.v.Y+menu_resume_sprite.Height/2),10,255);
 					}
 					else
 					{
@@ -1140,12 +1140,12 @@ namespace Blockhead
 				if(menu_new_expander.expand_activated==true)
 				{
 					menu_new_expander.expand(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_new.v.Y+menu_new_sprite.Height/2),1.3,tiles_y,255);
+					        Convert.ToInt16(menu_new.v.Y+menu_new_sprite.Height/2),1.3,10,255);
 				}
 				else if(menu_new_expander.deflate_activated==true)
 				{
 					menu_new_expander.deflate(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_new.v.Y+menu_new_sprite.Height/2),tiles_y,255);
+					        Convert.ToInt16(menu_new.v.Y+menu_new_sprite.Height/2),10,255);
 				}
 				else
 				{
@@ -1154,12 +1154,12 @@ namespace Blockhead
 				if(menu_instruct_expander.expand_activated==true)
 				{
 					menu_instruct_expander.expand(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_instruct.v.Y+menu_instruct_sprite.Height/2),1.3,tiles_y,255);
+					        Convert.ToInt16(menu_instruct.v.Y+menu_instruct_sprite.Height/2),1.3,10,255);
 				}
 				else if(menu_instruct_expander.deflate_activated==true)
 				{
 					menu_instruct_expander.deflate(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_instruct.v.Y+menu_instruct_sprite.Height/2),tiles_y,255);
+					        Convert.ToInt16(menu_instruct.v.Y+menu_instruct_sprite.Height/2),10,255);
 				}
 				else
 				{
@@ -1168,12 +1168,12 @@ namespace Blockhead
 				if(menu_exit_expander.expand_activated==true)
 				{
 					menu_exit_expander.expand(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_exit.v.Y+menu_exit_sprite.Height/2),1.3,tiles_y,255);
+					        Convert.ToInt16(menu_exit.v.Y+menu_exit_sprite.Height/2),1.3,10,255);
 				}
 				else if(menu_exit_expander.deflate_activated==true)
 				{
 					menu_exit_expander.deflate(spriteBatch,screen_x_offset+screen_width/2,
-					        Convert.ToInt16(menu_exit.v.Y+menu_exit_sprite.Height/2),tiles_y,255);
+					        Convert.ToInt16(menu_exit.v.Y+menu_exit_sprite.Height/2),10,255);
 				}
 				else
 				{
@@ -1184,13 +1184,13 @@ namespace Blockhead
 				{
 					menu_credits_expander.expand(spriteBatch,
 					        Convert.ToInt16(menu_credits.v.X+menu_credits_sprite.Width/2),
-					        Convert.ToInt16(menu_credits.v.Y+menu_credits_sprite.Height/2),1.3,tiles_y,255);
+					        Convert.ToInt16(menu_credits.v.Y+menu_credits_sprite.Height/2),1.3,10,255);
 				}
 				else if(menu_credits_expander.deflate_activated==true)
 				{
 					menu_credits_expander.deflate(spriteBatch,
 					        Convert.ToInt16(menu_credits.v.X+menu_credits_sprite.Width/2),
-					        Convert.ToInt16(menu_credits.v.Y+menu_credits_sprite.Height/2),tiles_y,255);
+					        Convert.ToInt16(menu_credits.v.Y+menu_credits_sprite.Height/2),10,255);
 				}
 				else
 				{				
@@ -1201,7 +1201,7 @@ namespace Blockhead
 				// menu bounce
 				blockhead_bounce.bounce(spriteBatch,blockhead_logo_sprite,
 				        Convert.ToInt16(blockhead_logo.v.X),
-				        Convert.ToInt16(blockhead_logo.v.Y),Max_Effects,4,4);
+				        Convert.ToInt16(blockhead_logo.v.Y),20,4,4);
 				
 				break;
 				// Both instruction pages share the blurred background; only the page image

@@ -277,9 +277,9 @@ namespace Blockhead {
             
             blockhead_bounce.bouncepop_init ();
             blockhead_logo.v.X = screen_x_offset + (screen_width / 2);
-            // The logo sits max_blocks * hdmode pixels below the top. Its X is the playfield
+            // The logo sits 60 * hdmode pixels below the top. Its X is the playfield
             // centre, 360 + 560 = 920.
-            blockhead_logo.v.Y = screen_y_offset + (max_blocks * hdmode);
+            blockhead_logo.v.Y = screen_y_offset + (60 * hdmode);
             
             // Each menu item is centred on the playfield: 920 minus half its own width.
             menu_resume.v.X = screen_x_offset + ((screen_width / 2) - (menu_resume_sprite.Width / 2));

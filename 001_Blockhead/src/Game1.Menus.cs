@@ -227,7 +227,7 @@ namespace Blockhead
         {
             // The position is shifted by half the sprite size so the smoke is centred on (x, y);
             // it starts at 48 rather than 255, fading by -0.15, so it stays faint.
-            particle_effect[free_particle()].create(particle_smoke_sprite, Max_Effects, x - particle_smoke_sprite.Width / 2, y - particle_smoke_sprite.Height / 2, screen_stretch_width, screen_stretch_height, 90, 150, 0.4, 0.7, 0, 48, -0.15, 0);
+            particle_effect[free_particle()].create(particle_smoke_sprite, 20, x - particle_smoke_sprite.Width / 2, y - particle_smoke_sprite.Height / 2, screen_stretch_width, screen_stretch_height, 90, 150, 0.4, 0.7, 0, 48, -0.15, 0);
         }
 
         private void title_screen_bg()
@@ -260,7 +260,7 @@ namespace Blockhead
                     // 3 and a fade out begins.
                     if (GameState == INTRO)
                     {
-                        wait.init(max_blocks); transition = MENU; fader.reset(); fadeout();
+                        wait.init(60); transition = MENU; fader.reset(); fadeout();
                     }
                     if (GameState == MENU)
                     {

@@ -789,10 +789,10 @@ namespace Blockhead
                     }
                     else if ((mouse_over(box_difficulty.v, box_difficulty_sprite) || mouse_over(box_numbers.v, box_10_sprite)) && !Guide.IsTrialMode)
                     {
-                        // Cycles from 1 to tiles_y and wraps. It changes only the pending value,
+                        // Cycles from 1 to 10 and wraps. It changes only the pending value,
                         // which takes effect when committed.
                         option_difficulty_next++;
-                        if (option_difficulty_next > tiles_y)
+                        if (option_difficulty_next > 10)
                         {
                             option_difficulty_next = 1;
                         }

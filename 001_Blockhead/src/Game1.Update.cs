@@ -478,10 +478,10 @@ namespace Blockhead
             /* --- menu setup --- */
             box.v.X = conveyor.v1.X;
             box.v.Y = puzzle_y + tilesize_y * 5;
-            box_newgame.v.X = box.v.X + Max_Effects * hdmode;
-            box_newgame.v.Y = box.v.Y + tiles_y * hdmode;
+            box_newgame.v.X = box.v.X + 20 * hdmode;
+            box_newgame.v.Y = box.v.Y + 10 * hdmode;
 
-            box_sound.v.X = box.v.X + tiles_y * hdmode;
+            box_sound.v.X = box.v.X + 10 * hdmode;
             box_sound.v.Y = box_newgame.v.Y + 25 * hdmode;
 
             box_sound_onoff.v.X = box_sound.v.X + 78 * hdmode;
@@ -491,7 +491,7 @@ namespace Blockhead
             box_music_onoff.v.X = box_music.v.X + 65 * hdmode;
             box_music_onoff.v.Y = box_music.v.Y + 5 * hdmode;
 
-            box_difficulty.v.X = box.v.X + tiles_y * hdmode;
+            box_difficulty.v.X = box.v.X + 10 * hdmode;
             box_difficulty.v.Y = box_music.v.Y + 28 * hdmode;
             box_numbers.v.X = box_difficulty.v.X + 95 * hdmode;
             box_numbers.v.Y = box_difficulty.v.Y + 2 * hdmode;
@@ -501,7 +501,7 @@ namespace Blockhead
             box_numbers2.v.X = box_height.v.X + 85 * hdmode;
             box_numbers2.v.Y = box_height.v.Y + 3 * hdmode;
 
-            box_timer.v.X = box.v.X + tiles_y * hdmode;
+            box_timer.v.X = box.v.X + 10 * hdmode;
             box_timer.v.Y = box_height.v.Y + 25 * hdmode;
             box_timer_onoff.v.X = box_timer.v.X + 90 * hdmode;
             box_timer_onoff.v.Y = box_timer.v.Y + 5 * hdmode;
@@ -512,17 +512,17 @@ namespace Blockhead
 
             options_newgame.v.X = screen_x_offset + screen_width / 2;
             options_newgame.v.Y = screen_y_offset + 65 * hdmode;
-            options_sound.v.X = options_newgame.v.X - Max_Effects * hdmode;
+            options_sound.v.X = options_newgame.v.X - 20 * hdmode;
             options_sound.v.Y = options_newgame.v.Y + 65 * hdmode;
             options_music.v.X = options_sound.v.X + 25 * hdmode;
             options_music.v.Y = options_sound.v.Y + 65 * hdmode;
-            options_difficulty.v.X = options_music.v.X + Max_Effects * hdmode;
+            options_difficulty.v.X = options_music.v.X + 20 * hdmode;
             options_difficulty.v.Y = options_music.v.Y + 65 * hdmode;
             options_height.v.X = options_difficulty.v.X;
             options_height.v.Y = options_difficulty.v.Y + 65 * hdmode;
-            options_timer.v.X = options_height.v.X - Max_Effects * hdmode;
+            options_timer.v.X = options_height.v.X - 20 * hdmode;
             options_timer.v.Y = options_height.v.Y + 65 * hdmode;
-            options_menu.v.X = options_timer.v.X + tiles_y * hdmode;
+            options_menu.v.X = options_timer.v.X + 10 * hdmode;
             options_menu.v.Y = options_timer.v.Y + 65 * hdmode;
 
             /* --- background setup --- */
@@ -562,7 +562,7 @@ namespace Blockhead
 
             timer.time = 0;
             timer.v.X = screen_x_offset + screen_width / 2 - timer_0_sprite.Width * 3 / 2;
-            timer.v.Y = screen_y_offset + Max_Effects * hdmode;
+            timer.v.Y = screen_y_offset + 20 * hdmode;
             // This value is overwritten below. TimeSpan.Seconds is the 0–59 seconds component, not
             // the total.
             timer.last = current_time.Seconds;
@@ -592,7 +592,7 @@ namespace Blockhead
             timer.last = game_time.TotalGameTime.Seconds;
 
             block_counter.v.X = screen_x_offset;
-            block_counter.v.Y = screen_y_offset + Max_Effects * hdmode;
+            block_counter.v.Y = screen_y_offset + 20 * hdmode;
 
             passed_intro = true;
 

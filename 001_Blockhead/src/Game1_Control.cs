@@ -734,10 +734,10 @@ namespace Blockhead
                         }
                         else if (block[index].color == Q)
                         {
-                            // The rainbow block picks a random face about once in every tiles_y
+                            // The rainbow block picks a random face about once in every 10
                             // updates, and cycles colorframe through 0 to 23 at its own glowdelay
                             // pace.
-                            if (rnd.Next(tiles_y) == 0)
+                            if (rnd.Next(10) == 0)
                             {
                                 block[index].frame = rnd.Next(0, 6);
                             }
@@ -798,10 +798,10 @@ namespace Blockhead
                         if (block[index].color < K)
                         {
                             block[index].frame = 1;
-                            // Cleared colour blocks shrink by tiles_y pixels each step; the slot
+                            // Cleared colour blocks shrink by 10 pixels each step; the slot
                             // is freed and its grid and num cells emptied only once height reaches
                             // zero, and height is restored to one tile so the slot can be reused.
-                            block[index].height -= tiles_y;
+                            block[index].height -= 10;
                             if (block[index].height <= 0)
                             {
                                 block[index].status = 0;
@@ -867,9 +867,9 @@ namespace Blockhead
                     if (timer.last > current_time.Seconds)
                     {
                         // Seconds wraps from 59 to 0, so last is pulled down to stay below the new
-                        // value; the offset reuses max_blocks rather than 60, and time still drops
+                        // value by 60, and time still drops
                         // by only one per wrap.
-                        timer.last -= max_blocks;
+                        timer.last -= 60;
                     }
                     timer.time--;
                 }
