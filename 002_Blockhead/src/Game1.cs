@@ -615,12 +615,12 @@ namespace Blockhead
             big_purple.v.X = 435;
             big_purple.v.Y = 168;
             big_purple.color = P;
-            big_purple.status = NONE;
-            big_purple.change = NONE;
-            big_purple.frame = NONE;
+            big_purple.status = 0;
+            big_purple.change = 0;
+            big_purple.frame = 0;
             big_purple.dir = NONE;
-            big_purple.gx = NONE;
-            big_purple.gy = NONE;
+            big_purple.gx = 0;
+            big_purple.gy = 0;
             big_purple.is_checked = false;
             big_purple.destroy_checked = false;
             big_purple.goal_block = 0;
@@ -852,13 +852,13 @@ namespace Blockhead
 
             for (i = 0; i <= max_blocks - 1; i++)
             {
-                block[i].color = NONE;
-                block[i].status = NONE;
-                block[i].change = NONE;
-                block[i].frame = NONE;
+                block[i].color = 0;
+                block[i].status = 0;
+                block[i].change = 0;
+                block[i].frame = 0;
                 block[i].dir = NONE;
-                block[i].gx = NONE;
-                block[i].gy = NONE;
+                block[i].gx = 0;
+                block[i].gy = 0;
                 block[i].is_checked = false;
                 block[i].destroy_checked = false;
                 block[i].goal_block = 0;
@@ -1799,8 +1799,7 @@ namespace Blockhead
         void color_flasher(Block b)
         {
             color_flash.reset();
-            // tiles_y is used only as the number 10 here, passed in as the fade step.
-            color_flash.init(128, 0, tiles_y);
+            color_flash.init(128, 0, 10);
 
             if (b.color == R)
                 color_flash_sprite = solid_red;
@@ -1848,11 +1847,11 @@ namespace Blockhead
                         }
                         else if (block[i].color == M) //multicolor
                         {
-                            block[i].frame = NONE;
+                            block[i].frame = 0;
                         }
                         else if (block[i].color == Q) //rainbow
                         {
-                            if (rnd.Next(tiles_y) == 0)
+                            if (rnd.Next(10) == 0)
                                 block[i].frame = rnd.Next(0, 6);
 
                             block[i].glowcount++;
@@ -1915,7 +1914,7 @@ namespace Blockhead
                             // The destroy animation shrinks the block by 10 pixels a tick. The
                             // 40-pixel block is gone after 4 ticks, and then height goes back to
                             // 40 so the slot can be reused.
-                            block[i].height -= tiles_y;
+                            block[i].height -= 10;
 
                             if (block[i].height <= 0)
                             {
@@ -1991,10 +1990,10 @@ namespace Blockhead
                     // over, because game time never runs backwards.
                     if (timer.last > current_time.Seconds)
                     { // minute changed
-                        // Seconds wraps from 59 to 0 each minute; subtracting max_blocks (60) puts
+                        // Seconds wraps from 59 to 0 each minute; subtracting 60 puts
                         // last back one minute so the seconds comparison keeps working. Example:
                         // last 59, now 0, last becomes -1.
-                        timer.last -= max_blocks;
+                        timer.last -= 60;
                     }
 
                     timer.time--;
@@ -2721,7 +2720,7 @@ namespace Blockhead
                     {
                         option_difficulty_next++;
 
-                        if (option_difficulty_next > tiles_y) option_difficulty_next = 1;
+                        if (option_difficulty_next > 10) option_difficulty_next = 1;
 
                         sound_click = true;
                     }
@@ -2823,8 +2822,8 @@ namespace Blockhead
                         num[block[grabber.block].gy, block[grabber.block].gx] = grabber.block;
                         block[grabber.block].is_checked = false;
                         block[grabber.block].count = 0;
-                        // NONE - 1 is -1, which means the crane holds no block.
-                        grabber.block = NONE - 1;
+                        // -1 means the crane holds no block.
+                        grabber.block = -1;
 
                         if (next1.block >= 0)
                         {
@@ -2912,7 +2911,7 @@ namespace Blockhead
                     num[block[grabber.block].gy, block[grabber.block].gx] = grabber.block;
                     block[grabber.block].is_checked = false;
                     block[grabber.block].count = 0;
-                    grabber.block = NONE - 1;
+                    grabber.block = -1;
 
                     if (next1.block >= 0)
                     {
@@ -3164,7 +3163,7 @@ namespace Blockhead
                         num[block[grabber.block].gy, block[grabber.block].gx] = grabber.block;
                         block[grabber.block].is_checked = false;
                         block[grabber.block].count = 0;
-                        grabber.block = NONE - 1;
+                        grabber.block = -1;
 
                         if (next1.block >= 0)
                         {
@@ -3330,7 +3329,7 @@ namespace Blockhead
                         }
                         else if (options_selection == 3 && !Guide.IsTrialMode)
                         {
-                            if (option_difficulty_next < tiles_y)
+                            if (option_difficulty_next < 10)
                             {
                                 option_difficulty_next++;
 
@@ -3525,7 +3524,7 @@ namespace Blockhead
                         num[block[grabber.block].gy, block[grabber.block].gx] = grabber.block;
                         block[grabber.block].is_checked = false;
                         block[grabber.block].count = 0;
-                        grabber.block = NONE - 1;
+                        grabber.block = -1;
 
                         if (next1.block >= 0)
                         {
@@ -3585,7 +3584,7 @@ namespace Blockhead
                     else if (options_selection == 3 && !Guide.IsTrialMode)
                     {
                         option_difficulty_next++;
-                        if (option_difficulty_next > tiles_y) option_difficulty_next = 1;
+                        if (option_difficulty_next > 10) option_difficulty_next = 1;
 
                         if (option_difficulty_next == 1) options_difficulty_expander.change_sprite(options_difficulty_1_sprite);
                         if (option_difficulty_next == 2) options_difficulty_expander.change_sprite(options_difficulty_2_sprite);
@@ -4007,19 +4006,19 @@ namespace Blockhead
 
         void particle_sunburst(int color, int x, int y)
         {
-            particle_effect[free_particle()].create(color2sprite(color), Max_Effects * 5, x, y,
+            particle_effect[free_particle()].create(color2sprite(color), 100, x, y,
             screen_stretch_width, screen_stretch_height, 90, 360, 5, 3, -0.01, 255, -3, 0);
         }
 
         void particle_firework(int color, int x, int y)
         {
-            particle_effect[free_particle()].create(color2sprite(color), Max_Effects * 5, x, y,
+            particle_effect[free_particle()].create(color2sprite(color), 100, x, y,
             screen_stretch_width, screen_stretch_height, 90, 360, 4, 3, -0.01, 255, -2, 0.07);
         }
 
         void particle_smoke(int x, int y)
         {
-            particle_effect[free_particle()].create(particle_smoke_sprite, Max_Effects, x - (particle_smoke_sprite.Width / 2), y - (particle_smoke_sprite.Height / 2),
+            particle_effect[free_particle()].create(particle_smoke_sprite, 20, x - (particle_smoke_sprite.Width / 2), y - (particle_smoke_sprite.Height / 2),
             screen_stretch_width, screen_stretch_height, 90, 150, 0.4, 0.7, 0, 48, -0.15, 0);
         }
 
@@ -4067,7 +4066,7 @@ namespace Blockhead
                 {
                     if (GameState == INTRO)
                     {
-                        wait.init(max_blocks);
+                        wait.init(60);
                         transition = MENU;
                         fader.reset();
                         fadeout();
@@ -4424,8 +4423,8 @@ namespace Blockhead
 
                 spriteBatch.Draw(chart_sprite, chart.v, Color.White);
 
-                source.Width = Max_Effects;
-                source.Height = Max_Effects;
+                source.Width = 20;
+                source.Height = 20;
 
                 r.X = chart.v0.X;
                 r.Y = chart.v1.Y;
@@ -4535,7 +4534,7 @@ namespace Blockhead
                 source.X = 1;
                 source.Y = 1 + conveyor.frame * 21;
                 source.Width = 66;
-                source.Height = Max_Effects;
+                source.Height = 20;
 
                 spriteBatch.Draw(conveyor_sprite, conveyor.v1, source, Color.White);
 
@@ -4544,7 +4543,7 @@ namespace Blockhead
                 source.X = 68;
                 source.Y = 1 + conveyor.frame * 21;
                 source.Width = 64;
-                source.Height = Max_Effects;
+                source.Height = 20;
 
                 while (r.X < screen_stretch_width - 190)
                 {
@@ -4588,7 +4587,7 @@ namespace Blockhead
                         if (block[s1].color == Q)
                         {
                             source.X = tilesize_x * block[s1].colorframe;
-                            source.Y = NONE;
+                            source.Y = 0;
                             spriteBatch.Draw(rainbow_sprite, block[s1].v, source, Color.White);
 
                             source.X = tilesize_x * block[s1].frame;
@@ -4597,14 +4596,14 @@ namespace Blockhead
                         }
                         else
                         {
-                            source.X = NONE;
+                            source.X = 0;
                             source.Y = 8 * tilesize_y;
                             opacity = Convert.ToSingle(pulse_fade / 255);
 
                             if (block[s1].color == K && block[s1].change != -1)
                                 spriteBatch.Draw(block_sprite, block[s1].v, source, Color.White * opacity);
 
-                            source.X = NONE;
+                            source.X = 0;
                             source.Y = tilesize_y * block[s1].color;
                             source.X += tilesize_x * block[s1].frame;
 
@@ -4887,7 +4886,7 @@ namespace Blockhead
 
                 if (game_won == true)
                 {
-                    if (rnd.Next(0, Max_Effects) <= 1) //fireworks
+                    if (rnd.Next(0, 20) <= 1) //fireworks
                     {
                         particle_firework(rnd.Next(R, M + 1), rnd.Next(screen_x_offset, screen_stretch_width - 190),
                         rnd.Next(screen_y_offset, screen_height));
@@ -4895,11 +4894,11 @@ namespace Blockhead
                         sound_p = true;
                     }
 
-                    youwin_bounce.bounce(spriteBatch, youwin_sprite, screen_x_offset + (screen_width / 2), screen_y_offset + (screen_height / 2), Max_Effects, 4, 5);
+                    youwin_bounce.bounce(spriteBatch, youwin_sprite, screen_x_offset + (screen_width / 2), screen_y_offset + (screen_height / 2), 20, 4, 5);
                 }
                 else if (game_lost == true)
                 {
-                    youlose_bounce.bounce(spriteBatch, youlose_sprite, screen_x_offset + (screen_width / 2), screen_y_offset + (screen_height / 2), Max_Effects, 4, 5);
+                    youlose_bounce.bounce(spriteBatch, youlose_sprite, screen_x_offset + (screen_width / 2), screen_y_offset + (screen_height / 2), 20, 4, 5);
                 }
 
                 options_fade.fade(spriteBatch, solid_black, Vector2.Zero);
@@ -4914,9 +4913,9 @@ namespace Blockhead
                     }
 
                     if (options_newgame_expander.expand_activated == true)
-                        options_newgame_expander.expand(spriteBatch, Convert.ToInt32(options_newgame.v.X), Convert.ToInt32(options_newgame.v.Y), 1.2, tiles_y, 255);
+                        options_newgame_expander.expand(spriteBatch, Convert.ToInt32(options_newgame.v.X), Convert.ToInt32(options_newgame.v.Y), 1.2, 10, 255);
                     else if (options_newgame_expander.deflate_activated == true)
-                        options_newgame_expander.deflate(spriteBatch, Convert.ToInt32(options_newgame.v.X), Convert.ToInt32(options_newgame.v.Y), tiles_y, 255);
+                        options_newgame_expander.deflate(spriteBatch, Convert.ToInt32(options_newgame.v.X), Convert.ToInt32(options_newgame.v.Y), 10, 255);
                     else
                     {
                         r.X = options_newgame.v.X - (menu_new_sprite.Width / 2);
@@ -4925,9 +4924,9 @@ namespace Blockhead
                     }
 
                     if (options_sound_expander.expand_activated == true)
-                        options_sound_expander.expand(spriteBatch, Convert.ToInt32(options_sound.v.X), Convert.ToInt32(options_sound.v.Y), 1.2, tiles_y, 255);
+                        options_sound_expander.expand(spriteBatch, Convert.ToInt32(options_sound.v.X), Convert.ToInt32(options_sound.v.Y), 1.2, 10, 255);
                     else if (options_sound_expander.deflate_activated == true)
-                        options_sound_expander.deflate(spriteBatch, Convert.ToInt32(options_sound.v.X), Convert.ToInt32(options_sound.v.Y), tiles_y, 255);
+                        options_sound_expander.deflate(spriteBatch, Convert.ToInt32(options_sound.v.X), Convert.ToInt32(options_sound.v.Y), 10, 255);
                     else
                     {
                         r.X = options_sound.v.X - (options_sound_off_sprite.Width / 2);
@@ -4939,9 +4938,9 @@ namespace Blockhead
                     }
 
                     if (options_music_expander.expand_activated == true)
-                        options_music_expander.expand(spriteBatch, Convert.ToInt32(options_music.v.X), Convert.ToInt32(options_music.v.Y), 1.2, tiles_y, 255);
+                        options_music_expander.expand(spriteBatch, Convert.ToInt32(options_music.v.X), Convert.ToInt32(options_music.v.Y), 1.2, 10, 255);
                     else if (options_music_expander.deflate_activated == true)
-                        options_music_expander.deflate(spriteBatch, Convert.ToInt32(options_music.v.X), Convert.ToInt32(options_music.v.Y), tiles_y, 255);
+                        options_music_expander.deflate(spriteBatch, Convert.ToInt32(options_music.v.X), Convert.ToInt32(options_music.v.Y), 10, 255);
                     else
                     {
                         r.X = options_music.v.X - (options_music_off_sprite.Width / 2);
@@ -4953,9 +4952,9 @@ namespace Blockhead
                     }
 
                     if (options_difficulty_expander.expand_activated == true)
-                        options_difficulty_expander.expand(spriteBatch, Convert.ToInt32(options_difficulty.v.X), Convert.ToInt32(options_difficulty.v.Y), 1.2, tiles_y, 255);
+                        options_difficulty_expander.expand(spriteBatch, Convert.ToInt32(options_difficulty.v.X), Convert.ToInt32(options_difficulty.v.Y), 1.2, 10, 255);
                     else if (options_difficulty_expander.deflate_activated == true)
-                        options_difficulty_expander.deflate(spriteBatch, Convert.ToInt32(options_difficulty.v.X), Convert.ToInt32(options_difficulty.v.Y), tiles_y, 255);
+                        options_difficulty_expander.deflate(spriteBatch, Convert.ToInt32(options_difficulty.v.X), Convert.ToInt32(options_difficulty.v.Y), 10, 255);
                     else
                     {
                         r.X = options_difficulty.v.X - (options_difficulty_10_sprite.Width / 2);
@@ -4983,9 +4982,9 @@ namespace Blockhead
                     }
 
                     if (options_height_expander.expand_activated == true)
-                        options_height_expander.expand(spriteBatch, Convert.ToInt32(options_height.v.X), Convert.ToInt32(options_height.v.Y), 1.2, tiles_y, 255);
+                        options_height_expander.expand(spriteBatch, Convert.ToInt32(options_height.v.X), Convert.ToInt32(options_height.v.Y), 1.2, 10, 255);
                     else if (options_height_expander.deflate_activated == true)
-                        options_height_expander.deflate(spriteBatch, Convert.ToInt32(options_height.v.X), Convert.ToInt32(options_height.v.Y), tiles_y, 255);
+                        options_height_expander.deflate(spriteBatch, Convert.ToInt32(options_height.v.X), Convert.ToInt32(options_height.v.Y), 10, 255);
                     else
                     {
                         r.X = options_height.v.X - (options_height_7_sprite.Width / 2);
@@ -5007,9 +5006,9 @@ namespace Blockhead
                     }
 
                     if (options_timer_expander.expand_activated == true)
-                        options_timer_expander.expand(spriteBatch, Convert.ToInt32(options_timer.v.X), Convert.ToInt32(options_timer.v.Y), 1.2, tiles_y, 255);
+                        options_timer_expander.expand(spriteBatch, Convert.ToInt32(options_timer.v.X), Convert.ToInt32(options_timer.v.Y), 1.2, 10, 255);
                     else if (options_timer_expander.deflate_activated == true)
-                        options_timer_expander.deflate(spriteBatch, Convert.ToInt32(options_timer.v.X), Convert.ToInt32(options_timer.v.Y), tiles_y, 255);
+                        options_timer_expander.deflate(spriteBatch, Convert.ToInt32(options_timer.v.X), Convert.ToInt32(options_timer.v.Y), 10, 255);
                     else
                     {
                         r.X = options_timer.v.X - (options_timer_off_sprite.Width / 2);
@@ -5021,9 +5020,9 @@ namespace Blockhead
                     }
 
                     if (options_menu_expander.expand_activated == true)
-                        options_menu_expander.expand(spriteBatch, Convert.ToInt32(options_menu.v.X), Convert.ToInt32(options_menu.v.Y), 1.2, tiles_y, 255);
+                        options_menu_expander.expand(spriteBatch, Convert.ToInt32(options_menu.v.X), Convert.ToInt32(options_menu.v.Y), 1.2, 10, 255);
                     else if (options_menu_expander.deflate_activated == true)
-                        options_menu_expander.deflate(spriteBatch, Convert.ToInt32(options_menu.v.X), Convert.ToInt32(options_menu.v.Y), tiles_y, 255);
+                        options_menu_expander.deflate(spriteBatch, Convert.ToInt32(options_menu.v.X), Convert.ToInt32(options_menu.v.Y), 10, 255);
                     else
                     {
                         r.X = options_menu.v.X - (options_menu_sprite.Width / 2);
@@ -5058,44 +5057,44 @@ namespace Blockhead
                 if (Game_Active == true)
                 {
                     if (menu_resume_expander.expand_activated == true)
-                        menu_resume_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 1.3, tiles_y, 255);
+                        menu_resume_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 1.3, 10, 255);
                     else if (menu_resume_expander.deflate_activated == true)
-                        menu_resume_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), tiles_y, 255);
+                        menu_resume_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_resume.v.Y + (menu_resume_sprite.Height / 2)), 10, 255);
                     else
                         spriteBatch.Draw(menu_resume_sprite, menu_resume.v, Color.White);
                 }
 
                 if (menu_new_expander.expand_activated == true)
-                    menu_new_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 1.3, tiles_y, 255);
+                    menu_new_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 1.3, 10, 255);
                 else if (menu_new_expander.deflate_activated == true)
-                    menu_new_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), tiles_y, 255);
+                    menu_new_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_new.v.Y + (menu_new_sprite.Height / 2)), 10, 255);
                 else
                     spriteBatch.Draw(menu_new_sprite, menu_new.v, Color.White);
 
                 if (menu_instruct_expander.expand_activated == true)
-                    menu_instruct_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 1.3, tiles_y, 255);
+                    menu_instruct_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 1.3, 10, 255);
                 else if (menu_instruct_expander.deflate_activated == true)
-                    menu_instruct_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), tiles_y, 255);
+                    menu_instruct_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_instruct.v.Y + (menu_instruct_sprite.Height / 2)), 10, 255);
                 else
                     spriteBatch.Draw(menu_instruct_sprite, menu_instruct.v, Color.White);
 
                 if (menu_exit_expander.expand_activated == true)
-                    menu_exit_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 1.3, tiles_y, 255);
+                    menu_exit_expander.expand(spriteBatch, 480, Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 1.3, 10, 255);
                 else if (menu_exit_expander.deflate_activated == true)
-                    menu_exit_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), tiles_y, 255);
+                    menu_exit_expander.deflate(spriteBatch, 480, Convert.ToInt16(menu_exit.v.Y + (menu_exit_sprite.Height / 2)), 10, 255);
                 else
                     spriteBatch.Draw(menu_exit_sprite, menu_exit.v, Color.White);
 
                 if (menu_credits_expander.expand_activated == true)
-                    menu_credits_expander.expand(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 1.3, tiles_y, 255);
+                    menu_credits_expander.expand(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 1.3, 10, 255);
                 else if (menu_credits_expander.deflate_activated == true)
-                    menu_credits_expander.deflate(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), tiles_y, 255);
+                    menu_credits_expander.deflate(spriteBatch, Convert.ToInt16(menu_credits.v.X + (menu_credits_sprite.Width / 2)), Convert.ToInt16(menu_credits.v.Y + (menu_credits_sprite.Height / 2)), 10, 255);
                 else
                     spriteBatch.Draw(menu_credits_sprite, menu_credits.v, Color.White);
 
                 spriteBatch.Draw(ng_sprite, ng.v, Color.White);
                 
-                blockhead_bounce.bounce(spriteBatch, blockhead_logo_sprite, Convert.ToInt16(blockhead_logo.v.X), Convert.ToInt16(blockhead_logo.v.Y), Max_Effects, 4, 4);
+                blockhead_bounce.bounce(spriteBatch, blockhead_logo_sprite, Convert.ToInt16(blockhead_logo.v.X), Convert.ToInt16(blockhead_logo.v.Y), 20, 4, 4);
             }
             else if (GameState == INSTRUCT1 || GameState == INSTRUCT2)
             {
