@@ -3054,7 +3054,7 @@ namespace Blockhead
             }
 
 
-            //BUTTON 1 - BACK BUTTON - WORKING
+            //BUTTON 1 - BACK BUTTON
 
             if (controller1.Buttons.Back == ButtonState.Pressed && button1_back == false)
             {
@@ -3110,7 +3110,7 @@ namespace Blockhead
                 button1_start = false;
             }
 
-            //BUTTON 3 - UP - WORKING
+            //BUTTON 3 - UP
 
             if (controller1.DPad.Up == ButtonState.Pressed && button1_up == false)
             {
@@ -3137,7 +3137,7 @@ namespace Blockhead
                 button1_up = false;
             }
 
-            //BUTTON 4 - DOWN - WORKING
+            //BUTTON 4 - DOWN
 
             if (controller1.DPad.Down == ButtonState.Pressed && button1_down == false)
             {
@@ -3183,7 +3183,7 @@ namespace Blockhead
                 button1_down = false;
             }
 
-            //BUTTON 5 - BUTTON LEFT - WORKING
+            //BUTTON 5 - BUTTON LEFT
 
             if (controller1.DPad.Left == ButtonState.Pressed)
             {
@@ -3289,7 +3289,7 @@ namespace Blockhead
                 }
             }
 
-            //BUTTON 5 - BUTTON RIGHT - WORKING
+            //BUTTON 5 - BUTTON RIGHT
 
             if (controller1.DPad.Right == ButtonState.Pressed)
             {
@@ -3395,7 +3395,7 @@ namespace Blockhead
                 }
             }
 
-            //BUTTON 8 - BUTTON A - WORKING
+            //BUTTON 8 - BUTTON A
 
             if (controller1.Buttons.A == ButtonState.Pressed && button1_a == false)
             {
@@ -3648,7 +3648,7 @@ namespace Blockhead
                 button1_a = false;
             }
 
-            //BUTTON 9 - BUTTON B - 
+            //BUTTON 9 - BUTTON B
 
             if (controller1.Buttons.B == ButtonState.Pressed && button1_b == false)
             {
