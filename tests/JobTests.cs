@@ -82,13 +82,13 @@ namespace Blockhead.Tests
             Assert.False(Expanding(p, "menu_instruct_expander"));
             yield return p.ClickOn("menu_instruct", "menu_instruct_sprite");
             yield return p.Reach(Play.INSTRUCT1);
-            yield return p.Hover(0, 0);
             yield return p.Button(Play.B);
             yield return p.Reach(Play.INSTRUCT2);
             yield return p.Button(Play.B);
             yield return p.Reach(Play.MENU);
-            // The item hovered last is selected; with no game to resume, up from New Game skips
-            // Resume and wraps to Credits.
+            // The item clicked last is selected, and the pointer resting on it does not take the
+            // selection back from the pad; with no game to resume, up from New Game skips Resume
+            // and wraps to Credits.
             Assert.Equal(2, p.Get<int>("menu_selection"));
             yield return p.Button(Play.DPAD_UP);
             Assert.Equal(1, p.Get<int>("menu_selection"));

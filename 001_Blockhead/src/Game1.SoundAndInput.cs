@@ -591,7 +591,9 @@ namespace Blockhead
         /// </summary>
         private void Mouse_Input(GameTime game_time)
         {
+            MouseState mouse_last = mouse_current;
             mouse_current = Mouse.GetState();
+            bool mouse_moved = mouse_current.X != mouse_last.X || mouse_current.Y != mouse_last.Y;
 
             if (GameState == MENU)
             {
@@ -599,8 +601,9 @@ namespace Blockhead
                 {
                     // Entering an item selects it, as the stick and D-pad do, so Menu_Control
                     // keeps it grown until another item is selected. The expand_running check
-                    // keeps this from restarting every frame while the cursor stays put.
-                    if (mouse_over(menu_resume.v, menu_resume_sprite) && !menu_resume_expander.expand_running)
+                    // keeps this from restarting every frame, and only a moving pointer selects,
+                    // so one resting on an item leaves the selection to the stick and D-pad.
+                    if (mouse_over(menu_resume.v, menu_resume_sprite) && !menu_resume_expander.expand_running && mouse_moved)
                     {
                         menu_resume_expander.expand_begin(menu_resume_sprite);
                         menu_selection = 0;
@@ -611,7 +614,7 @@ namespace Blockhead
                         menu_resume_expander.deflate_begin(menu_resume_sprite);
                     }
                 }
-                if (mouse_over(menu_new.v, menu_new_sprite) && !menu_new_expander.expand_running)
+                if (mouse_over(menu_new.v, menu_new_sprite) && !menu_new_expander.expand_running && mouse_moved)
                 {
                     menu_new_expander.expand_begin(menu_new_sprite);
                     menu_selection = 1;
@@ -621,7 +624,7 @@ namespace Blockhead
                     menu_new_expander.expand_end();
                     menu_new_expander.deflate_begin(menu_new_sprite);
                 }
-                if (mouse_over(menu_instruct.v, menu_instruct_sprite) && !menu_instruct_expander.expand_running)
+                if (mouse_over(menu_instruct.v, menu_instruct_sprite) && !menu_instruct_expander.expand_running && mouse_moved)
                 {
                     menu_instruct_expander.expand_begin(menu_instruct_sprite);
                     menu_selection = 2;
@@ -631,7 +634,7 @@ namespace Blockhead
                     menu_instruct_expander.expand_end();
                     menu_instruct_expander.deflate_begin(menu_instruct_sprite);
                 }
-                if (mouse_over(menu_exit.v, menu_exit_sprite) && !menu_exit_expander.expand_running)
+                if (mouse_over(menu_exit.v, menu_exit_sprite) && !menu_exit_expander.expand_running && mouse_moved)
                 {
                     menu_exit_expander.expand_begin(menu_exit_sprite);
                     menu_selection = 3;
@@ -641,7 +644,7 @@ namespace Blockhead
                     menu_exit_expander.expand_end();
                     menu_exit_expander.deflate_begin(menu_exit_sprite);
                 }
-                if (mouse_over(menu_credits.v, menu_credits_sprite) && !menu_credits_expander.expand_running)
+                if (mouse_over(menu_credits.v, menu_credits_sprite) && !menu_credits_expander.expand_running && mouse_moved)
                 {
                     menu_credits_expander.expand_begin(menu_credits_sprite);
                     menu_selection = 4;

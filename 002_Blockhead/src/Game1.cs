@@ -2544,13 +2544,15 @@ namespace Blockhead
 
         void Mouse_Input(GameTime game_time)
         {
+            MouseState mouse_last = mouse_current;
             mouse_current = Mouse.GetState();
+            bool mouse_moved = mouse_current.X != mouse_last.X || mouse_current.Y != mouse_last.Y;
 
             if (GameState == MENU)
             {
                 if (Game_Active)
                 {
-                    if (mouse_over(menu_resume.v, menu_resume_sprite) == true && menu_resume_expander.expand_running == false)
+                    if (mouse_over(menu_resume.v, menu_resume_sprite) == true && menu_resume_expander.expand_running == false && mouse_moved == true)
                     {
                         menu_resume_expander.expand_begin(menu_resume_sprite);
                         menu_selection = 0;
@@ -2562,7 +2564,7 @@ namespace Blockhead
                     }
                 }
 
-                if (mouse_over(menu_new.v, menu_new_sprite) == true && menu_new_expander.expand_running == false)
+                if (mouse_over(menu_new.v, menu_new_sprite) == true && menu_new_expander.expand_running == false && mouse_moved == true)
                 {
                     menu_new_expander.expand_begin(menu_new_sprite);
                     menu_selection = 1;
@@ -2573,7 +2575,7 @@ namespace Blockhead
                     menu_new_expander.deflate_begin(menu_new_sprite);
                 }
 
-                if (mouse_over(menu_instruct.v, menu_instruct_sprite) == true && menu_instruct_expander.expand_running == false)
+                if (mouse_over(menu_instruct.v, menu_instruct_sprite) == true && menu_instruct_expander.expand_running == false && mouse_moved == true)
                 {
                     menu_instruct_expander.expand_begin(menu_instruct_sprite);
                     menu_selection = 2;
@@ -2584,7 +2586,7 @@ namespace Blockhead
                     menu_instruct_expander.deflate_begin(menu_instruct_sprite);
                 }
 
-                if (mouse_over(menu_exit.v, menu_exit_sprite) == true && menu_exit_expander.expand_running == false)
+                if (mouse_over(menu_exit.v, menu_exit_sprite) == true && menu_exit_expander.expand_running == false && mouse_moved == true)
                 {
                     menu_exit_expander.expand_begin(menu_exit_sprite);
                     menu_selection = 3;
@@ -2595,7 +2597,7 @@ namespace Blockhead
                     menu_exit_expander.deflate_begin(menu_exit_sprite);
                 }
 
-                if (mouse_over(menu_credits.v, menu_credits_sprite) == true && menu_credits_expander.expand_running == false)
+                if (mouse_over(menu_credits.v, menu_credits_sprite) == true && menu_credits_expander.expand_running == false && mouse_moved == true)
                 {
                     menu_credits_expander.expand_begin(menu_credits_sprite);
                     menu_selection = 4;
